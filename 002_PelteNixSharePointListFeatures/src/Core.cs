@@ -33,7 +33,7 @@ namespace PelteNix.SharePoint.ListFeatures
         {
             // The URL is converted to server-relative form before lookup, because GetList expects
             // a server-relative or full URL rather than a prefixed one.
-            SPParser.ParseUrlPrefixInUrl(web, ref url, SPUrlType.VariousToServerRelativeUrl);
+            SPParser.ParseUrlPrefixInUrl(web, ref url, SPUrlType.ServerRelativeUrl);
             return web.GetList(url);
         }
 
@@ -46,7 +46,7 @@ namespace PelteNix.SharePoint.ListFeatures
 
         public static ISecurableObject ParseUrlForSecurableObject(string url, SPWeb web)
         {
-            SPParser.ParseUrlPrefixInUrl(web, ref url, SPUrlType.VariousToServerRelativeUrl);
+            SPParser.ParseUrlPrefixInUrl(web, ref url, SPUrlType.ServerRelativeUrl);
             return SPHelper.GetSecurableObject(web, url);
         }
 

@@ -848,7 +848,7 @@ namespace PelteNix.SharePoint.ListFeatures
 		{
 			PelteNix.Helpers.KeyManager keyManager = null;
 
-			if (retrievalMethod == RetrievalMethod.LocalizedInstance)
+			if (retrievalMethod == RetrievalMethod.Unique)
 				keyManager = KeyManager;
 			else if (retrievalMethod == RetrievalMethod.Identity)
 				keyManager = Definition.KeyManager;

@@ -12,7 +12,6 @@ using Microsoft.SharePoint.WebControls;
 using System.Data;
 using System.Globalization;
 using PelteNix.SharePoint.Helpers;
-using ToolbarButton=Microsoft.SharePoint.WebControls.ToolbarButton;
 
 namespace PelteNix.SharePoint.ListFeatures
 {

@@ -3,7 +3,6 @@ namespace PelteNix.SharePoint.ListFeatures {
   using Microsoft.SharePoint;
   using System.Collections.Specialized;
   using PelteNix.Helpers;
-  using PelteNix.SharePoint.Configurability;
 
   /// <summary>
   /// Properties of a feature are read through two key managers: the identity manager keys the
@@ -97,13 +96,13 @@ namespace PelteNix.SharePoint.ListFeatures {
 
     public string ConvertKey(object obj, RetrievalMethod retrievalMethod) {
       KeyManager manager = null;
-      if (retrievalMethod == RetrievalMethod.UniqueIdentifier) {
+      if (retrievalMethod == RetrievalMethod.Unique) {
         manager = this.UniqueKeyManager;
       } else if (retrievalMethod == RetrievalMethod.Identity) {
         manager = this.IdentityKeyManager;
       }
 
-      // Any retrieval method other than UniqueIdentifier or Identity leaves manager null, and this
+      // Any retrieval method other than Unique or Identity leaves manager null, and this
       // call then throws.
       return manager.GenerateKey(obj.ToString());
     }

@@ -102,7 +102,7 @@ namespace PelteNix.SharePoint.ListFeatures.EmailThisFile
                 }
                 catch (Exception ex)
                 {
-                    Trace.TraceError("OnLoad error: " + ex.ToString());
+                    System.Diagnostics.Trace.TraceError("OnLoad error: " + ex.ToString());
                     litError.Text = "An error occurred while loading this page. <br />A new log entry has been added.<br />Please contact your system administrator";
                 }
             }
@@ -142,7 +142,7 @@ namespace PelteNix.SharePoint.ListFeatures.EmailThisFile
             }
             catch (Exception ex)
             {
-                Trace.TraceError("Send() error: " + ex.ToString());
+                System.Diagnostics.Trace.TraceError("Send() error: " + ex.ToString());
                 litError.Text = "An error occurred while loading submitting this form. <br />A new log entry has been added.<br />Please contact your system administrator";
                 ErrorOccurred = true;
             }

@@ -117,7 +117,7 @@ namespace PelteNix.Helpers
                     {
                         finalFormat.Append(value);
                     }
-                    else if (OnNullMode == OnNullMode.UseFormatKey)
+                    else if (OnNullMode == OnNullMode.LeaveToken)
                     {
                         // Only the name part is written back, so attributes after a comma are lost
                         // from the placeholder.

@@ -3,9 +3,7 @@ using System.Xml;
 using PelteNix.SharePoint.Helpers;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint;
-using PelteNix.SharePoint.Helpers.Wss;
 using System.Xml.XPath;
-using PelteNix.SharePoint.Helpers.Cmp;
 
 namespace PelteNix.SharePoint.ListFeatures.Elements
 {
