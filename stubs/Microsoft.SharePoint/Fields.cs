@@ -36,6 +36,7 @@ namespace Microsoft.SharePoint
                 if (root.HasAttribute("Type")) Data.Type = root.GetAttribute("Type");
                 if (root.HasAttribute("List")) Data.LookupList = root.GetAttribute("List");
                 if (root.HasAttribute("ShowField")) Data.LookupField = root.GetAttribute("ShowField");
+                if (root.HasAttribute("WebId")) Data.LookupWebId = new Guid(root.GetAttribute("WebId"));
             }
         }
 
@@ -60,8 +61,8 @@ namespace Microsoft.SharePoint
 
         public void Update(bool pushChangesToLists) { }
 
-        // Non-public, reached by reflection (SPLookupHelper.ProcessLookupField).
-        private void SetFieldAttributeValue(string attribute, string value)
+        // Non-public, reached by reflection on the field's own type (SPLookupHelper.ProcessLookupField), so not private.
+        internal void SetFieldAttributeValue(string attribute, string value)
         {
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(Data.SchemaXml);

@@ -40,12 +40,13 @@ namespace Microsoft.SharePoint
 
         public void Publish(string comment)
         {
-            item.ModerationInformation.Status = item.ParentList.EnableModeration ? SPModerationStatusType.Pending : SPModerationStatusType.Approved;
+            if (item.ParentList.EnableModeration) item.ModerationInformation.Status = SPModerationStatusType.Pending;
             item.SystemUpdate(false);
         }
 
         public void Approve(string comment)
         {
+            if (!item.ParentList.EnableModeration) throw new SPException("Content approval is not enabled for the list.");
             item.ModerationInformation.Status = SPModerationStatusType.Approved;
             item.SystemUpdate(false);
         }

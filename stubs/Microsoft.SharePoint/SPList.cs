@@ -204,7 +204,8 @@ namespace Microsoft.SharePoint
 
         public SPContentType ContentType { get { return new SPContentType(Data.IsFolder ? "0x0120" : list.Data.IsDocumentLibrary ? "0x0101" : "0x01"); } }
 
-        public SPModerationInformation ModerationInformation { get { return new SPModerationInformation(this); } }
+        /// <summary>Null where the list has no content approval, as in SharePoint.</summary>
+        public SPModerationInformation ModerationInformation { get { return list.Data.EnableModeration ? new SPModerationInformation(this) : null; } }
 
         internal bool IsFolder { get { return Data.IsFolder; } }
 
@@ -233,7 +234,26 @@ namespace Microsoft.SharePoint
                 lock (FarmStore.Lock)
                     return Data.Values.TryGetValue(name, out value) ? value : null;
             }
-            set { pending[Resolve(fieldName)] = value; }
+            set
+            {
+                string name = Resolve(fieldName);
+                pending[name] = ToStored(list.Data.Fields.Find(f => f.InternalName == name).Type, value);
+            }
+        }
+
+        /// <summary>Text given for a Boolean, Number, Integer or DateTime field is kept as that type, as SharePoint does.</summary>
+        private static object ToStored(string type, object value)
+        {
+            string text = value as string;
+            if (string.IsNullOrEmpty(text)) return value;
+            switch (type)
+            {
+                case "Boolean": return text == "1" || string.Equals(text, "true", StringComparison.OrdinalIgnoreCase);
+                case "Number": return double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+                case "Integer": return int.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+                case "DateTime": return DateTime.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            return value;
         }
 
         private string Resolve(string fieldName)

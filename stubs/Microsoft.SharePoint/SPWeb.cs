@@ -77,7 +77,11 @@ namespace Microsoft.SharePoint
         public void Delete()
         {
             if (Data.Parent == null) throw new InvalidOperationException("The root web of a site collection cannot be deleted.");
-            lock (FarmStore.Lock) Data.Site.Webs.RemoveAll(w => FarmStore.IsUnder(w.ServerRelativeUrl, Data.ServerRelativeUrl));
+            lock (FarmStore.Lock)
+            {
+                if (Data.Site.Webs.Exists(w => w.Parent == Data)) throw new SPException("A web site that has subsites cannot be deleted.");
+                Data.Site.Webs.Remove(Data);
+            }
         }
 
         public void Dispose() { }
@@ -85,9 +89,8 @@ namespace Microsoft.SharePoint
         /// <summary>A web-relative or server-relative URL made server-relative.</summary>
         internal string ToServerRelative(string url)
         {
-            if (url.StartsWith("http://") || url.StartsWith("https://")) return FarmStore.ToServerRelative(url);
-            if (url.StartsWith("/")) return url;
-            return FarmStore.CombinePath(Data.ServerRelativeUrl, url);
+            if (url.StartsWith("http://") || url.StartsWith("https://") || url.StartsWith("/")) return FarmStore.ToServerRelative(url);
+            return FarmStore.ToServerRelative(FarmStore.CombinePath(Data.ServerRelativeUrl, url));
         }
 
         /// <summary>The list whose root folder holds the URL, with the rest of the URL relative to that folder.</summary>
@@ -100,7 +103,7 @@ namespace Microsoft.SharePoint
                 if (FarmStore.IsUnder(path, root))
                 {
                     rest = path.Length > root.Length ? path.Substring(root.Length + 1) : "";
-                    return new SPList(this, list);
+                    return SPList.Wrap(this, list);
                 }
             }
             rest = null;
@@ -124,7 +127,8 @@ namespace Microsoft.SharePoint
         {
             string rest;
             SPList list = FindListByUrl(strUrl, out rest);
-            if (list == null) return new SPFolder(this, null, ToServerRelative(strUrl).Trim('/'), false);
+            string path = ToServerRelative(strUrl);
+            if (list == null) return new SPFolder(this, null, FarmStore.IsUnder(path, Data.ServerRelativeUrl) ? path.Substring(Data.ServerRelativeUrl.TrimEnd('/').Length) : path, false);
             return new SPFolder(this, list.Data, rest);
         }
 

@@ -199,7 +199,8 @@ namespace Microsoft.SharePoint
     public class SPRoleDefinitionBindingCollection : IEnumerable
     {
         internal readonly List<string> Names;
-        internal SPRoleDefinitionBindingCollection(List<string> names) { Names = names; }
+        private readonly SiteData site;
+        internal SPRoleDefinitionBindingCollection(List<string> names, SiteData site) { Names = names; this.site = site; }
         public int Count { get { return Names.Count; } }
 
         public void Add(SPRoleDefinition roleDefinition)
@@ -207,7 +208,14 @@ namespace Microsoft.SharePoint
             lock (FarmStore.Lock) if (!Names.Contains(roleDefinition.Name)) Names.Add(roleDefinition.Name);
         }
 
-        public IEnumerator GetEnumerator() { return Names.GetEnumerator(); }
+        public IEnumerator GetEnumerator()
+        {
+            foreach (string name in Names.ToArray())
+            {
+                RoleDefinitionData role = site.RoleDefinitions.Find(r => r.Name == name);
+                if (role != null) yield return new SPRoleDefinition(role);
+            }
+        }
     }
 
     public class SPRoleAssignment
@@ -220,7 +228,7 @@ namespace Microsoft.SharePoint
         internal SPRoleAssignment(SPPrincipal principal, RoleAssignmentData data) { this.principal = principal; Data = data; }
 
         public SPPrincipal Member { get { return principal; } }
-        public SPRoleDefinitionBindingCollection RoleDefinitionBindings { get { return new SPRoleDefinitionBindingCollection(Data.RoleDefinitionNames); } }
+        public SPRoleDefinitionBindingCollection RoleDefinitionBindings { get { return new SPRoleDefinitionBindingCollection(Data.RoleDefinitionNames, principal.Web.Data.Site); } }
     }
 
     public class SPRoleAssignmentCollection : IEnumerable

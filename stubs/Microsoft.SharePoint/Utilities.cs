@@ -186,10 +186,10 @@ namespace Microsoft.SharePoint.Utilities
                     result.Add(new SPPrincipalInfo(u.LoginName, u.Name, u.Email, u.Id, SPPrincipalType.User));
                 foreach (GroupData g in web.Data.Site.Groups)
                     result.Add(new SPPrincipalInfo(g.Name, g.Name, null, g.Id, SPPrincipalType.SharePointGroup));
+                foreach (string[] d in FarmStore.Settings.Directory)
+                    if (!result.Exists(p => string.Equals(p.LoginName, d[0], StringComparison.OrdinalIgnoreCase)))
+                        result.Add(new SPPrincipalInfo(d[0], d[1], d[2], -1, d.Length > 3 && d[3] == "group" ? SPPrincipalType.SecurityGroup : SPPrincipalType.User));
             }
-            foreach (string[] d in FarmStore.Settings.Directory)
-                if (!result.Exists(p => string.Equals(p.LoginName, d[0], StringComparison.OrdinalIgnoreCase)))
-                    result.Add(new SPPrincipalInfo(d[0], d[1], d[2], -1, d.Length > 3 && d[3] == "group" ? SPPrincipalType.SecurityGroup : SPPrincipalType.User));
             return result;
         }
 
@@ -207,6 +207,9 @@ namespace Microsoft.SharePoint.Utilities
         /// <summary>Sends an HTML mail through the farm's SMTP server; false when it could not be sent.</summary>
         public static bool SendEmail(SPWeb web, StringDictionary messageHeaders, string messageBody)
         {
+            // The mail settings are the farm's, read outside the request, whose configuration a request the host did not start cannot give.
+            HttpContext request = HttpContext.Current;
+            HttpContext.Current = null;
             try
             {
                 MailMessage message = new MailMessage();
@@ -230,11 +233,16 @@ namespace Microsoft.SharePoint.Utilities
                 System.Diagnostics.Trace.TraceError("SendEmail failed: " + e.Message);
                 return false;
             }
+            finally
+            {
+                HttpContext.Current = request;
+            }
         }
 
         // Non-public, reached by reflection (SPHelper.GetSecurableObject): the item, list or web at a server-relative URL.
         private static object GetIsecurableObjectFromUrl(SPWeb web, string url)
         {
+            web = new SPWeb(FarmStore.FindWebByUrl(web.Data.Site, url));
             string rest;
             SPList list = web.FindListByUrl(url, out rest);
             if (list == null) return FarmStore.IsUnder(FarmStore.ToServerRelative(url), web.ServerRelativeUrl) ? web : null;

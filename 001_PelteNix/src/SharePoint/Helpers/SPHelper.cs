@@ -238,10 +238,10 @@ namespace PelteNix.SharePoint.Helpers
 
                 if (value != null)
                 {
-                    // Length > 10 with the prefix check means at least one character follows
+                    // Length > 11 with the prefix check means at least one character follows
                     // "FilterField", which is 11 characters long. That suffix is used to look up
                     // the matching FilterValue.
-                    if (key.Length > 10 && key.StartsWith("FilterField"))
+                    if (key.Length > 11 && key.StartsWith("FilterField"))
                     {
                         key = key.Substring(11);
                         // Keyed by field name. If two FilterFieldN entries name the same field,

@@ -40,8 +40,9 @@ namespace PelteNix.SharePoint.Helpers
                         using (SPWeb web = site.OpenWeb())
                         {
                             SPFile file = web.GetFile(url);
+                            Stream binary = file.OpenBinaryStream();
                             stream = new MemoryStream();
-                            StreamHelper.ReadWriteStream(file.OpenBinaryStream(), stream);
+                            StreamHelper.ReadWriteStream(binary, stream);
 
                         }
                     }
