@@ -84,6 +84,7 @@ namespace PelteNix.Tests
                 FarmStore.Settings.Directory.Add(new[] { jdoe, "John Doe " + n, "jdoe" + n + "@localhost" });
                 FarmStore.Settings.Directory.Add(new[] { asmith, "Ann Smith " + n, "asmith" + n + "@localhost" });
                 FarmStore.Settings.Directory.Add(new[] { team, "Team " + n, "team" + n + "@localhost", "group", jdoe + "," + asmith });
+                FarmStore.Settings.Directory.Add(new[] { team + "s", "Teams " + n, "", "group", team + ",Approvers" });
             }
             List<SPPrincipalInfo> found = SPHelper.GetPrincipals(web, "John Doe " + n);
             Assert.Equal(jdoe, Assert.Single(found).LoginName);
@@ -98,6 +99,7 @@ namespace PelteNix.Tests
             Assert.Equal(approvers.ID, SPHelper.EnsureGroup(web, "Approvers").ID);
             Assert.Contains(web.AssociatedGroups, g => g.ID == approvers.ID);
             approvers.AddUser(john);
+            Assert.Equal(new[] { jdoe, asmith, jdoe }, SPHelper.GetPrincipals(web, team + "s", SPPrincipalType.All, true).ConvertAll(p => p.LoginName));
             SPFieldLookupValueCollection values = new SPFieldLookupValueCollection(approvers.ID + ";#Approvers;#0;#Ann Smith " + n);
             Assert.Equal(new[] { jdoe, asmith }, SPHelper.GetPrincipals(web, values, SPPrincipalType.All, true).ConvertAll(p => p.LoginName));
             Assert.Equal(new[] { "Approvers" }, SPHelper.GetPrincipals(web, values, SPPrincipalType.SharePointGroup).ConvertAll(p => p.LoginName));
