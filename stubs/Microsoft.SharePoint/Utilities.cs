@@ -207,7 +207,7 @@ namespace Microsoft.SharePoint.Utilities
         /// <summary>Sends an HTML mail through the farm's SMTP server; false when it could not be sent.</summary>
         public static bool SendEmail(SPWeb web, StringDictionary messageHeaders, string messageBody)
         {
-            // The mail settings are the farm's, read outside the request, whose configuration a request the host did not start cannot give.
+            // The mail settings are the farm's, so they are read with no request: a request that the host did not start has no configuration to give.
             HttpContext request = HttpContext.Current;
             HttpContext.Current = null;
             try
