@@ -1,6 +1,8 @@
 // Stand-in for SharePoint: event receivers registered on lists, and their dispatch on item changes and incoming mail.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net.Mail;
 using System.Reflection;
 using Microsoft.SharePoint.Utilities;
 
@@ -104,18 +106,20 @@ namespace Microsoft.SharePoint
     public class SPEventReceiverDefinitionCollection : System.Collections.IEnumerable
     {
         private readonly SPList list;
-        private readonly List<EventReceiverData> snapshot;
 
-        internal SPEventReceiverDefinitionCollection(SPList list)
-        {
-            this.list = list;
-            lock (FarmStore.Lock) snapshot = new List<EventReceiverData>(list.Data.EventReceivers);
-        }
+        /// <summary>A live view: a definition deleted through it leaves the collection at once, as in SharePoint.</summary>
+        internal SPEventReceiverDefinitionCollection(SPList list) { this.list = list; }
 
-        public int Count { get { return snapshot.Count; } }
-        public SPEventReceiverDefinition this[int index] { get { return new SPEventReceiverDefinition(list, snapshot[index]); } }
+        public int Count { get { lock (FarmStore.Lock) return list.Data.EventReceivers.Count; } }
+        public SPEventReceiverDefinition this[int index] { get { lock (FarmStore.Lock) return new SPEventReceiverDefinition(list, list.Data.EventReceivers[index]); } }
         public SPEventReceiverDefinition Add() { return new SPEventReceiverDefinition(list, new EventReceiverData()); }
-        public System.Collections.IEnumerator GetEnumerator() { foreach (EventReceiverData d in snapshot) yield return new SPEventReceiverDefinition(list, d); }
+
+        public System.Collections.IEnumerator GetEnumerator()
+        {
+            List<EventReceiverData> snapshot;
+            lock (FarmStore.Lock) snapshot = new List<EventReceiverData>(list.Data.EventReceivers);
+            foreach (EventReceiverData d in snapshot) yield return new SPEventReceiverDefinition(list, d);
+        }
     }
 
     /// <summary>Calls the receivers registered on a list: -ing events before a change, -ed after, unless firing is disabled.</summary>
@@ -155,6 +159,33 @@ namespace Microsoft.SharePoint
         {
             foreach (EventReceiverData receiver in Receivers(list, SPEventReceiverType.EmailReceived))
                 ((SPEmailEventReceiver)Create(receiver)).EmailReceived(list, message, receiver.Data);
+        }
+    }
+
+    /// <summary>The incoming-mail service: delivers the .eml files of the host's mail drop folder to the lists they are addressed to.</summary>
+    internal static class SPIncomingMailService
+    {
+        /// <summary>Fires the EmailReceived receivers of each list whose e-mail alias is the part before @ of a To address, deletes the file; returns the number of files delivered to a list.</summary>
+        internal static int DeliverDropFolder(string folder)
+        {
+            int delivered = 0;
+            foreach (string file in Directory.GetFiles(folder, "*.eml"))
+            {
+                SPEmailMessage message = new SPEmailMessage(File.ReadAllText(file));
+                MailAddressCollection to = new MailAddressCollection();
+                if (message.GetHeaderValue("To") != null) to.Add(message.GetHeaderValue("To"));
+                List<SPList> lists = new List<SPList>();
+                lock (FarmStore.Lock)
+                    foreach (SiteData site in FarmStore.Sites)
+                        foreach (WebData web in site.Webs)
+                            foreach (ListData list in web.Lists)
+                                if (!string.IsNullOrEmpty(list.EmailAlias) && new List<MailAddress>(to).Exists(a => string.Equals(a.User, list.EmailAlias, StringComparison.OrdinalIgnoreCase)))
+                                    lists.Add(SPList.Wrap(new SPWeb(web), list));
+                foreach (SPList list in lists) EventDispatcher.FireEmail(list, message);
+                File.Delete(file);
+                if (lists.Count > 0) delivered++;
+            }
+            return delivered;
         }
     }
 }

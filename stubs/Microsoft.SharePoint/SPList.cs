@@ -25,6 +25,7 @@ namespace Microsoft.SharePoint
         public Guid TemplateFeatureId { get { return SPListTemplate.FeatureIdOf(Data.Template); } }
         public bool EnableModeration { get { return Data.EnableModeration; } internal set { Data.EnableModeration = value; } }
         public bool ForceCheckout { get { return Data.ForceCheckout; } set { Data.ForceCheckout = value; } }
+        internal string EmailAlias { get { return Data.EmailAlias; } set { Data.EmailAlias = value; } }
         public SPFieldCollection Fields { get { return new SPFieldCollection(this); } }
         public SPFolder RootFolder { get { return new SPFolder(Web, Data, ""); } }
         public SPEventReceiverDefinitionCollection EventReceivers { get { return new SPEventReceiverDefinitionCollection(this); } }
