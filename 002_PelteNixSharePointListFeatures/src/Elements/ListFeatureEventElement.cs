@@ -81,7 +81,7 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
         {
             bool bExists = false;
             SPEventReceiverDefinitionCollection eventReceivers = listFeature.ParentList.EventReceivers;
-            for (int i = 0; i < eventReceivers.Count; i++)
+            for (int i = eventReceivers.Count - 1; i >= 0; i--)
             {
                 SPEventReceiverDefinition eventReceiver = eventReceivers[i];
                 // A receiver matches on assembly, class and type, or on name and type. The same
@@ -92,8 +92,8 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
                 bExists |= eventReceiver.Name == Name && eventReceiver.Type == Type;
                 if (bExists)
                 {
-                    // Deleting inside a forward index loop shifts the later entries down, so the
-                    // entry right after each deleted one is never checked.
+                    // The loop walks backwards, so a delete only shifts entries already checked
+                    // and none is skipped.
                     eventReceiver.Delete();
                 }
             }

@@ -93,8 +93,8 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
 
 		private static void UpdateTrackerReference(ListFeature listFeature, SPJobDefinition timerJob)
 		{
-			// Only jobs derived from ListFeatureJobDefinition can hold tracker data; other job
-			// types are left as they are.
+			// Only jobs derived from ListFeatureJobDefinition or ListFeatureWorkItemJobDefinition
+			// can hold tracker data; other job types are left as they are.
 			if (timerJob is ListFeatureJobDefinition)
 			{
 				ListFeatureJobDefinition lfTimerJob = timerJob as ListFeatureJobDefinition;
@@ -106,6 +106,17 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
 						// the list and feature that created it.
 						lfTimerJob.ListFeatureTrackerData = listFeature.TrackerData;
 						lfTimerJob.Update();
+					});
+			}
+			else if (timerJob is ListFeatureWorkItemJobDefinition)
+			{
+				ListFeatureWorkItemJobDefinition lfWorkItemJob = timerJob as ListFeatureWorkItemJobDefinition;
+
+				Microsoft.SharePoint.SPSecurity.RunWithElevatedPrivileges(
+					delegate
+					{
+						lfWorkItemJob.ListFeatureTrackerData = listFeature.TrackerData;
+						lfWorkItemJob.Update();
 					});
 			}
 		}
