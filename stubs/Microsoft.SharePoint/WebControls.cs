@@ -35,7 +35,14 @@ namespace Microsoft.SharePoint.WebControls
 
     public class FeatureMenuTemplate : Control { }
 
-    public class TemplateContainer : Control, INamingContainer { }
+    /// <summary>Holds an instantiated template; it belongs to the page of the request even before it is added to it.</summary>
+    public class TemplateContainer : Control, INamingContainer
+    {
+        public TemplateContainer()
+        {
+            if (HttpContext.Current != null) Page = HttpContext.Current.Handler as Page;
+        }
+    }
 
     /// <summary>A named template, looked up by SPControlTemplateManager from the .ascx files under /_controltemplates.</summary>
     [ParseChildren(true)]
