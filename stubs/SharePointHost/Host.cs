@@ -22,6 +22,9 @@ namespace SharePointHost
 
         public string Url { get; private set; }
 
+        /// <summary>The web application's folder: _layouts, _controltemplates, bin, web.config, App_GlobalResources.</summary>
+        public string WebRoot { get; private set; }
+
         /// <summary>The URL of each list of the site, to open in a browser.</summary>
         public string[] ListUrls { get; private set; }
 
@@ -29,7 +32,7 @@ namespace SharePointHost
         {
             get
             {
-                string dir = Path.GetDirectoryName(typeof(Host).Assembly.Location);
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
                 while (!File.Exists(Path.Combine(dir, "PelteNix.sln"))) dir = Path.GetDirectoryName(dir);
                 return dir;
             }
@@ -43,7 +46,7 @@ namespace SharePointHost
             host.Url = "http://127.0.0.1:" + settings["Port"];
             string work = Path.Combine(Path.GetTempPath(), "peltenix-host-" + settings["Port"]);
             if (Directory.Exists(work)) Directory.Delete(work, true);
-            string hive = Path.Combine(work, "hive"), web = Path.Combine(work, "web");
+            string hive = Path.Combine(work, "hive"), web = host.WebRoot = Path.Combine(work, "web");
             foreach (string project in projects)
                 foreach (string part in new[] { "TEMPLATE", "CONFIG" })
                     Copy(Path.Combine(Path.Combine(RepositoryRoot, project), part), Path.Combine(hive, part));
@@ -51,7 +54,7 @@ namespace SharePointHost
             Copy(Path.Combine(hive, "TEMPLATE/LAYOUTS"), Path.Combine(web, "_layouts"));
             Copy(Path.Combine(hive, "TEMPLATE/CONTROLTEMPLATES"), Path.Combine(web, "_controltemplates"));
             Directory.CreateDirectory(Path.Combine(web, "bin"));
-            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(typeof(Host).Assembly.Location)))
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
                 if (IsProjectAssembly(Path.GetFileName(file)))
                     File.Copy(file, Path.Combine(Path.Combine(web, "bin"), Path.GetFileName(file)));
 
