@@ -19,7 +19,7 @@ namespace PelteNix.Tests
             probe.Start();
             string port = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
             probe.Stop();
-            return Host.Start(new Dictionary<string, string> { { "Port", port }, { "CurrentUserLogin", "LOCAL\\administrator" }, { "CurrentUserName", "Administrator" }, { "CurrentUserEmail", "administrator@localhost" }, { "SmtpServer", "127.0.0.1" }, { "SmtpPort", "25" }, { "SenderAddress", "sharepoint@localhost" }, { "MailDropFolder", Path.Combine(Path.GetTempPath(), "peltenix-drop-" + port) } });
+            return Host.Start(new Dictionary<string, string> { { "Address", "127.0.0.1" }, { "Port", port }, { "CurrentUserLogin", "LOCAL\\administrator" }, { "CurrentUserName", "Administrator" }, { "CurrentUserEmail", "administrator@localhost" }, { "SmtpServer", "127.0.0.1" }, { "SmtpPort", "25" }, { "SenderAddress", "sharepoint@localhost" }, { "MailDropFolder", Path.Combine(Path.GetTempPath(), "peltenix-drop-" + port) } });
         });
 
         public static Host Host { get { return host.Value; } }

@@ -108,7 +108,7 @@ namespace SharePointHost
                     query = "List=" + list.ID + (query.Length > 0 ? "&" + query : "");
                 }
             }
-            WorkerRequest request = new WorkerRequest(path, query, verb, rawUrl, headers, body, new Uri(FarmStore.Settings.ServerUrl).Port, webRoot);
+            WorkerRequest request = new WorkerRequest(path, query, verb, rawUrl, headers, body, new Uri(FarmStore.Settings.ServerUrl), webRoot);
             HttpRuntime.ProcessRequest(request);
             request.Done.WaitOne();
             return new AppResponse { Status = request.Status, Headers = request.ResponseHeaders.ToArray(), Body = request.Output.ToArray() };

@@ -39,11 +39,11 @@ namespace SharePointHost
         }
 
         /// <summary>Builds the hive and the web root in a work folder, creates the farm and starts serving.</summary>
-        /// <param name="settings">Port, CurrentUserLogin, CurrentUserName, CurrentUserEmail, SmtpServer, SmtpPort, SenderAddress, MailDropFolder.</param>
+        /// <param name="settings">Address (127.0.0.1), Port, CurrentUserLogin, CurrentUserName, CurrentUserEmail, SmtpServer, SmtpPort, SenderAddress, MailDropFolder.</param>
         public static Host Start(IDictionary<string, string> settings)
         {
             Host host = new Host();
-            host.Url = "http://127.0.0.1:" + settings["Port"];
+            host.Url = "http://" + settings["Address"] + ":" + settings["Port"];
             string work = Path.Combine(Path.GetTempPath(), "peltenix-host-" + settings["Port"]);
             if (Directory.Exists(work)) Directory.Delete(work, true);
             string hive = Path.Combine(work, "hive"), web = host.WebRoot = Path.Combine(work, "web");

@@ -13,14 +13,14 @@ namespace SharePointHost
         private readonly string path, query, verb, rawUrl, webRoot;
         private readonly string[] headers; // name, value, name, value, ...
         private readonly byte[] body;
-        private readonly int port;
+        private readonly Uri server;
 
         internal int Status = 200;
         internal readonly List<string> ResponseHeaders = new List<string>();
         internal readonly MemoryStream Output = new MemoryStream();
         internal readonly ManualResetEvent Done = new ManualResetEvent(false);
 
-        internal WorkerRequest(string path, string query, string verb, string rawUrl, string[] headers, byte[] body, int port, string webRoot)
+        internal WorkerRequest(string path, string query, string verb, string rawUrl, string[] headers, byte[] body, Uri server, string webRoot)
             : base(path.TrimStart('/'), query, TextWriter.Null)
         {
             this.path = path;
@@ -29,7 +29,7 @@ namespace SharePointHost
             this.rawUrl = rawUrl;
             this.headers = headers;
             this.body = body;
-            this.port = port;
+            this.server = server;
             this.webRoot = webRoot;
         }
 
@@ -40,10 +40,10 @@ namespace SharePointHost
         public override string GetPathInfo() { return ""; }
         public override string GetFilePathTranslated() { return Path.Combine(webRoot, path.TrimStart('/')); }
         public override string GetQueryString() { return query; }
-        public override string GetServerName() { return "127.0.0.1"; }
-        public override string GetLocalAddress() { return "127.0.0.1"; }
-        public override int GetLocalPort() { return port; }
-        public override string GetRemoteAddress() { return "127.0.0.1"; }
+        public override string GetServerName() { return server.Host; }
+        public override string GetLocalAddress() { return server.Host; }
+        public override int GetLocalPort() { return server.Port; }
+        public override string GetRemoteAddress() { return server.Host; }
 
         public override string GetKnownRequestHeader(int index) { return GetUnknownRequestHeader(GetKnownRequestHeaderName(index)); }
 
