@@ -246,9 +246,15 @@ namespace PelteNix.Helpers
         /// <returns></returns>
         public static T GetEnumValue<T>(string strValue, T defaultValue)
         {
-            // Enum.Parse throws on an unknown or null name and never returns null, so defaultValue
-            // is never used.
-            object parsed = Enum.Parse(typeof(T), strValue);
+            // Enum.Parse throws on an unknown or null name; that gives defaultValue.
+            object parsed = null;
+            try
+            {
+                parsed = Enum.Parse(typeof(T), strValue);
+            }
+            catch (ArgumentException)
+            {
+            }
             if (parsed == null)
             {
                 return defaultValue;

@@ -91,7 +91,7 @@ namespace PelteNix.Helpers
         public static string ExtractExtension(string path)
         {
             int index = path.LastIndexOf('.');
-            if (index < 0)
+            if (index <= path.LastIndexOf('/'))
             {
                 return string.Empty;
             }
@@ -100,7 +100,7 @@ namespace PelteNix.Helpers
         public static string ExtractName(string path)
         {
             int index = path.LastIndexOf('.');
-            if (index > -1)
+            if (index > path.LastIndexOf('/'))
             {
                 path = path.Substring(0, index);
             }
