@@ -50,11 +50,13 @@ namespace PelteNix.Tests
             {
                 using (TcpClient client = listener.AcceptTcpClient())
                 {
+                    client.ReceiveTimeout = 30000;
                     NetworkStream stream = client.GetStream();
                     List<byte> head = new List<byte>();
-                    while (!Encoding.ASCII.GetString(head.ToArray()).EndsWith("\r\n\r\n"))
+                    int next;
+                    while (!Encoding.ASCII.GetString(head.ToArray()).EndsWith("\r\n\r\n") && (next = stream.ReadByte()) >= 0)
                     {
-                        head.Add((byte)stream.ReadByte());
+                        head.Add((byte)next);
                     }
                     string headers = Encoding.ASCII.GetString(head.ToArray());
                     if (headers.Contains("Expect: 100-continue"))
@@ -63,7 +65,10 @@ namespace PelteNix.Tests
                     }
                     int index = headers.IndexOf("Content-Length: ");
                     byte[] body = new byte[index < 0 ? 0 : int.Parse(headers.Substring(index + 16, headers.IndexOf('\r', index) - index - 16))];
-                    for (int read = 0; read < body.Length; read += stream.Read(body, read, body.Length - read)) ;
+                    for (int read = 0, count = 1; read < body.Length && count > 0; read += count)
+                    {
+                        count = stream.Read(body, read, body.Length - read);
+                    }
                     lock (Requests)
                     {
                         Requests.Add(headers + Encoding.UTF8.GetString(body));
