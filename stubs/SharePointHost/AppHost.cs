@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -30,7 +29,7 @@ namespace SharePointHost
 
         public override object InitializeLifetimeService() { return null; }
 
-        /// <summary>Creates the farm: the site collection at "/", a document library and a list, every feature of the hive activated.</summary>
+        /// <summary>Creates the farm: the site collection at "/", a document library and a list (e-mail aliases "documents" and "tasks"), every feature of the hive activated.</summary>
         /// <returns>The URL of each list.</returns>
         public string[] Start(Dictionary<string, string> settings)
         {
@@ -50,10 +49,12 @@ namespace SharePointHost
             SPSite site = SPSite.Create("/", "PelteNix", farm.CurrentUserLogin, settings["CurrentUserName"], settings["CurrentUserEmail"]);
             SPWeb web = site.OpenWeb();
             SPList documents = web.AddList("Documents", SPListTemplateType.DocumentLibrary);
+            documents.EmailAlias = "documents";
             documents.AddFile("", "Welcome.txt", Encoding.UTF8.GetBytes("Welcome to the PelteNix list features.\n"));
             documents.AddFile("", "Report.csv", Encoding.UTF8.GetBytes("Month,Sales\nJanuary,120\nFebruary,135\n"));
             documents.AddFile("", "Notes.txt", Encoding.UTF8.GetBytes("Things to remember.\n"));
             SPList tasks = web.AddList("Tasks", SPListTemplateType.GenericList);
+            tasks.EmailAlias = "tasks";
             foreach (string title in new[] { "Write the report", "Review the budget", "Plan the meeting" })
             {
                 SPListItem item = tasks.Items.Add();
@@ -71,14 +72,13 @@ namespace SharePointHost
         /// <summary>SharePoint's timer service and incoming-mail service: run due timer jobs, deliver dropped mail.</summary>
         private static void RunServices()
         {
-            MethodInfo deliver = typeof(SPSite).Assembly.GetType("Microsoft.SharePoint.SPIncomingMailService")?.GetMethod("DeliverDropFolder", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
             while (true)
             {
                 Thread.Sleep(1000);
                 try
                 {
                     SPTimerService.RunDueJobs(DateTime.Now);
-                    if (deliver != null) deliver.Invoke(null, new object[] { FarmStore.Settings.MailDropFolder });
+                    SPIncomingMailService.DeliverDropFolder(FarmStore.Settings.MailDropFolder);
                 }
                 catch (Exception e)
                 {
