@@ -31,6 +31,8 @@ namespace Microsoft.SharePoint
         public SPEventReceiverDefinitionCollection EventReceivers { get { return new SPEventReceiverDefinitionCollection(this); } }
         public SPFormCollection Forms { get { return new SPFormCollection(this); } }
         public SPRoleAssignmentCollection RoleAssignments { get { return new SPRoleAssignmentCollection(Web, Data.RoleAssignments); } }
+        /// <summary>The current user's permissions on the list: its own role assignments, or else its web's.</summary>
+        public SPBasePermissions EffectiveBasePermissions { get { return (RoleAssignments.Count > 0 ? RoleAssignments : Web.RoleAssignments).PermissionsOf(Web.CurrentUser); } }
         internal string ServerRelativeUrl { get { return FarmStore.CombinePath(Web.ServerRelativeUrl, Data.RootFolderUrl); } }
 
         internal List<SPView> Views

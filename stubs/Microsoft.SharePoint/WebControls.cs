@@ -27,13 +27,59 @@ namespace Microsoft.SharePoint.WebControls
 
     public class RepeatedControls : Control, INamingContainer { }
 
-    public class ToolBar : RepeatedControls { }
+    /// <summary>A toolbar: its parts in a block with the toolbar's client ID, where scripts add further parts.</summary>
+    public class ToolBar : RepeatedControls
+    {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.Write("<div id=\"" + ClientID + "\" class=\"ms-toolbar\">");
+            RenderChildren(writer);
+            writer.Write("</div>");
+        }
+    }
 
-    public class ActionsMenu : Control { }
+    /// <summary>The Actions menu: a link that opens the menu of its FeatureMenuTemplate.</summary>
+    public class ActionsMenu : Control
+    {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.Write(MenuButton.Link(this, "Actions"));
+            RenderChildren(writer);
+        }
+    }
 
-    public class SettingsMenu : Control { }
+    /// <summary>The Settings menu: a link that opens the menu of its FeatureMenuTemplate.</summary>
+    public class SettingsMenu : Control
+    {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.Write(MenuButton.Link(this, "Settings"));
+            RenderChildren(writer);
+        }
+    }
 
-    public class FeatureMenuTemplate : Control { }
+    internal static class MenuButton
+    {
+        /// <summary>The link that opens, through the client script's OpenMenu, the menu built from the menu's FeatureMenuTemplate.</summary>
+        internal static string Link(Control menu, string text)
+        {
+            foreach (Control child in menu.Controls)
+                if (child is FeatureMenuTemplate)
+                    return "<a href=\"#\" class=\"ms-menubutton\" onclick=\"return OpenMenu('" + child.ClientID + "', this);\">" + text + "</a>";
+            return text;
+        }
+    }
+
+    /// <summary>A menu's entries: a hidden block with the template's client ID holding ie:menuitem elements.</summary>
+    public class FeatureMenuTemplate : Control
+    {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.Write("<div id=\"" + ClientID + "\" style=\"display:none\">");
+            RenderChildren(writer);
+            writer.Write("</div>");
+        }
+    }
 
     /// <summary>Holds an instantiated template; it belongs to the page of the request even before it is added to it.</summary>
     public class TemplateContainer : Control, INamingContainer
