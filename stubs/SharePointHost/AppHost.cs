@@ -104,7 +104,11 @@ namespace SharePointHost
                     SPListItem item = string.IsNullOrEmpty(rest) ? null : list.FindItemByPath(rest);
                     if (item != null && item.File != null)
                         return new AppResponse { Status = 200, Headers = new[] { "Content-Type", "application/octet-stream" }, Body = item.File.OpenBinary() };
-                    path = "/listview.aspx";
+                    // Its item forms (DispForm, EditForm, NewForm) are served by the host's form page.
+                    string page = "/listview.aspx";
+                    foreach (PAGETYPE form in new[] { PAGETYPE.PAGE_DISPLAYFORM, PAGETYPE.PAGE_EDITFORM, PAGETYPE.PAGE_NEWFORM })
+                        if (string.Equals(list.Forms[form].ServerRelativeUrl, path, StringComparison.OrdinalIgnoreCase)) page = "/listform.aspx";
+                    path = page;
                     query = "List=" + list.ID + (query.Length > 0 ? "&" + query : "");
                 }
             }
