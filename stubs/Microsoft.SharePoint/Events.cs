@@ -32,19 +32,14 @@ namespace Microsoft.SharePoint
     {
         private readonly SPListItem listItem;
         private readonly string receiverData;
-        private readonly SPEventReceiverType eventType;
-
-        internal SPItemEventProperties(SPListItem listItem, string receiverData, SPEventReceiverType eventType)
+        internal SPItemEventProperties(SPListItem listItem, string receiverData)
         {
             this.listItem = listItem;
             this.receiverData = receiverData;
-            this.eventType = eventType;
         }
 
         public string ReceiverData { get { return receiverData; } }
         public SPListItem ListItem { get { return listItem; } }
-        public SPEventReceiverType EventType { get { return eventType; } }
-        public bool Cancel { get; set; }
     }
 
     public class SPItemEventReceiver : SPEventReceiverBase
@@ -139,20 +134,17 @@ namespace Microsoft.SharePoint
             return Activator.CreateInstance(type);
         }
 
-        /// <summary>Returns false when a synchronous receiver cancelled the change.</summary>
-        internal static bool FireItem(SPListItem item, SPEventReceiverType type)
+        internal static void FireItem(SPListItem item, SPEventReceiverType type)
         {
-            if (SPEventReceiverBase.FiringDisabled) return true;
+            if (SPEventReceiverBase.FiringDisabled) return;
             foreach (EventReceiverData receiver in Receivers(item.ParentList, type))
             {
                 SPItemEventReceiver instance = (SPItemEventReceiver)Create(receiver);
-                SPItemEventProperties properties = new SPItemEventProperties(item, receiver.Data, type);
+                SPItemEventProperties properties = new SPItemEventProperties(item, receiver.Data);
                 MethodInfo method = typeof(SPItemEventReceiver).GetMethod(type.ToString(), new[] { typeof(SPItemEventProperties) });
                 try { method.Invoke(instance, new object[] { properties }); }
                 catch (TargetInvocationException e) { throw e.InnerException; }
-                if (properties.Cancel) return false;
             }
-            return true;
         }
 
         internal static void FireEmail(SPList list, SPEmailMessage message)

@@ -115,18 +115,6 @@ namespace Microsoft.SharePoint
                 receiver.FeatureActivated(new SPFeatureReceiverProperties(definition, (object)web ?? site));
             return new SPFeature(data);
         }
-
-        /// <summary>Deactivates a feature, running its receiver first.</summary>
-        public void Remove(Guid featureId)
-        {
-            FeatureData data;
-            lock (FarmStore.Lock) data = features.Find(f => f.Definition.Id == featureId);
-            if (data == null) return;
-            SPFeatureReceiver receiver = data.Definition.CreateReceiver();
-            if (receiver != null)
-                receiver.FeatureDeactivating(new SPFeatureReceiverProperties(data.Definition, (object)web ?? site));
-            lock (FarmStore.Lock) features.Remove(data);
-        }
     }
 
     public abstract class SPFeatureReceiver

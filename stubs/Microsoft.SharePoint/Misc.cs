@@ -128,7 +128,6 @@ namespace Microsoft.SharePoint
         public Guid ParentId { get { return parentId; } }
         public int ItemId { get { return itemId; } }
         public Guid ItemGuid { get { return itemGuid; } }
-        public string TextPayload { get { return textPayload; } }
     }
 
     public class SPWorkItemCollection : IEnumerable

@@ -276,7 +276,7 @@ namespace Microsoft.SharePoint
             bool adding = isNew;
             SPEventReceiverType before = adding ? SPEventReceiverType.ItemAdding : SPEventReceiverType.ItemUpdating;
             SPEventReceiverType after = adding ? SPEventReceiverType.ItemAdded : SPEventReceiverType.ItemUpdated;
-            if (!EventDispatcher.FireItem(this, before)) throw new SPException("The operation was cancelled by an event receiver.");
+            EventDispatcher.FireItem(this, before);
             lock (FarmStore.Lock)
             {
                 if (adding)
@@ -308,7 +308,7 @@ namespace Microsoft.SharePoint
         /// <summary>Deletes the item (and, for a folder, what it holds), firing ItemDeleting and ItemDeleted.</summary>
         public void Delete()
         {
-            if (!EventDispatcher.FireItem(this, SPEventReceiverType.ItemDeleting)) throw new SPException("The operation was cancelled by an event receiver.");
+            EventDispatcher.FireItem(this, SPEventReceiverType.ItemDeleting);
             lock (FarmStore.Lock)
             {
                 string path = FarmStore.CombinePath(Data.FolderUrl, Data.LeafName).Trim('/');

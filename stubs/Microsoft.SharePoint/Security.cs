@@ -175,7 +175,6 @@ namespace Microsoft.SharePoint
         internal readonly RoleDefinitionData Data;
         internal SPRoleDefinition(RoleDefinitionData data) { Data = data; }
         public string Name { get { return Data.Name; } }
-        public SPBasePermissions BasePermissions { get { return Data.Permissions; } }
     }
 
     public class SPRoleDefinitionCollection : IEnumerable
@@ -227,7 +226,6 @@ namespace Microsoft.SharePoint
 
         internal SPRoleAssignment(SPPrincipal principal, RoleAssignmentData data) { this.principal = principal; Data = data; }
 
-        public SPPrincipal Member { get { return principal; } }
         public SPRoleDefinitionBindingCollection RoleDefinitionBindings { get { return new SPRoleDefinitionBindingCollection(Data.RoleDefinitionNames, principal.Web.Data.Site); } }
     }
 

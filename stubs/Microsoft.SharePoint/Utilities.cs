@@ -52,11 +52,8 @@ namespace Microsoft.SharePoint.Utilities
                 last = line.Substring(0, colon).Trim();
                 headers[last] = line.Substring(colon + 1).Trim();
             }
-            PlainTextBody = reader.ReadToEnd();
         }
 
-        public string Sender { get { return GetHeaderValue("From"); } }
-        public string PlainTextBody { get; private set; }
         public string GetHeaderValue(string name) { return headers[name]; }
     }
 
