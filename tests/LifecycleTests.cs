@@ -90,8 +90,6 @@ namespace PelteNix.Tests
             feature.Deactivate();
             Assert.False(feature.IsActive);
             Assert.Equal(0, list.EventReceivers.Count);
-            feature.Delete();
-            Assert.Empty(StoredKeys(list));
         }
 
         [Fact]

@@ -151,7 +151,7 @@ namespace PelteNix.Tests
 
         internal static string ReadMail(string subject)
         {
-            string folder = Path.Combine(Environment.GetEnvironmentVariable("PELTENIX_MAILDIR") ?? "/tmp/peltenix-smtp/mailbox", "new");
+            string folder = Environment.GetEnvironmentVariable("PELTENIX_MAILDIR") ?? "/tmp/peltenix-smtp/mailbox/new";
             foreach (string file in Directory.GetFiles(folder))
             {
                 string text = File.ReadAllText(file);

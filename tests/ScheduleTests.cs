@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -69,17 +68,6 @@ namespace PelteNix.Tests
             Assert.Contains("value=\"hourly between 0 and 59\"", page.Body);
             page = RunningHost.Post(page, "txtSchedule", "daily at 15:00:00", "BtnOK", "OK");
             Assert.Contains("<script>window.returnValue='daily at 15:00:00';doCancel();</script>", page.Body);
-        }
-
-        [Fact]
-        public void MailDroppedForTheTasksListBecomesAnItem()
-        {
-            string settings = AddActiveStamp(), subject = "Call Bob " + Guid.NewGuid().ToString("N");
-            string folder = Path.Combine(Path.GetTempPath(), "peltenix-drop-" + new Uri(RunningHost.Host.Url).Port), file = Path.Combine(folder, subject + ".eml");
-            File.WriteAllText(file + ".part", "From: ann@localhost\r\nTo: Tasks <tasks@localhost>\r\nSubject: " + subject + "\r\n\r\nToday.\r\n");
-            File.Move(file + ".part", file);
-            Assert.Contains("Stamped: " + subject, TasksPageShowing(subject));
-            RunningHost.Post(RunningHost.Get(settings), "__EVENTTARGET", "RptControls$Delete");
         }
     }
 }

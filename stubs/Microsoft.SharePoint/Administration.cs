@@ -126,14 +126,12 @@ namespace Microsoft.SharePoint.Administration
             this.name = name;
             this.webApplication = webApplication;
             Server = server;
-            LockType = lockType;
         }
 
         public string Name { get { return name; } }
         public string Title { get; set; }
         public SPSchedule Schedule { get; set; }
         public SPServer Server { get; private set; }
-        public SPJobLockType LockType { get; private set; }
         public SPWebApplication WebApplication { get { return webApplication; } }
 
         public virtual void Execute(Guid targetInstanceId) { }
