@@ -7,11 +7,16 @@ function commonShowModalDialog(url, features, callback, args) {
     window.open(url, "_blank", "width=" + (width ? width[1] : 500) + ",height=" + (height ? height[1] : 400) + ",resizable=yes");
 }
 
-// Closes the dialog, handing its returnValue to the opener's callback; a page that is no dialog goes back.
+// A page opened in the window itself keeps the page it came from, which its own postbacks do not change.
+if (document.referrer && new URL(document.referrer).pathname != location.pathname) sessionStorage.setItem("cameFrom " + location.pathname, document.referrer);
+
+// Closes the dialog, handing its returnValue to the opener's callback; a page that is no dialog goes back to the page it came from.
 function doCancel() {
     if (window.opener) {
         if (window.opener.dialogCallback) window.opener.dialogCallback(window.returnValue);
         window.close();
+    } else if (sessionStorage.getItem("cameFrom " + location.pathname)) {
+        window.location.href = sessionStorage.getItem("cameFrom " + location.pathname);
     } else {
         history.back();
     }
