@@ -111,11 +111,7 @@ namespace Microsoft.SharePoint.Utilities
         public static readonly string WebRelativeUrlPrefix = "~site/";
         public static readonly string SiteRelativeUrlPrefix = "~sitecollection/";
 
-        public static string GetFullUrl(SPSite Site, string WebUrl)
-        {
-            if (WebUrl.StartsWith("http://") || WebUrl.StartsWith("https://")) return WebUrl;
-            return FarmStore.Settings.ServerUrl.TrimEnd('/') + (WebUrl.StartsWith("/") ? WebUrl : FarmStore.CombinePath(Site.ServerRelativeUrl, WebUrl));
-        }
+        public static string GetFullUrl(SPSite Site, string WebUrl) { return Site.MakeFullUrl(WebUrl); }
 
         public static string GetServerRelativeUrlFromPrefixedUrl(string url)
         {
