@@ -62,8 +62,7 @@ namespace Microsoft.SharePoint.Utilities
         public static bool UserHasRights(PermissionContext context, SPBasePermissions permissions, PermissionMode mode, SPList list)
         {
             SPWeb web = list != null ? list.ParentWeb : SPContext.Current.Web;
-            SPUser user = web.CurrentUser;
-            SPBasePermissions effective = (list != null && context == PermissionContext.CurrentList && list.RoleAssignments.Count > 0 ? list.RoleAssignments : web.RoleAssignments).PermissionsOf(user);
+            SPBasePermissions effective = list != null && context == PermissionContext.CurrentList ? list.EffectiveBasePermissions : web.RoleAssignments.PermissionsOf(web.CurrentUser);
             if (mode == PermissionMode.All) return (effective & permissions) == permissions;
             return permissions == SPBasePermissions.EmptyMask || (effective & permissions) != 0;
         }
