@@ -52,7 +52,6 @@ namespace Microsoft.SharePoint
         public Hashtable Properties = new Hashtable();
         public List<ListData> Lists = new List<ListData>();
         public List<FeatureData> Features = new List<FeatureData>();
-        public List<int> UserIds = new List<int>();
         public List<RoleAssignmentData> RoleAssignments = new List<RoleAssignmentData>();
         public List<int> AssociatedGroupIds = new List<int>();
         public HashSet<string> LooseFolders = new HashSet<string>(StringComparer.OrdinalIgnoreCase);

@@ -210,8 +210,6 @@ namespace Microsoft.SharePoint
         /// <summary>Null where the list has no content approval, as in SharePoint.</summary>
         public SPModerationInformation ModerationInformation { get { return list.Data.EnableModeration ? new SPModerationInformation(this) : null; } }
 
-        internal bool IsFolder { get { return Data.IsFolder; } }
-
         public object this[Guid fieldId]
         {
             get { return this[list.Fields[fieldId].InternalName]; }
