@@ -63,9 +63,11 @@ namespace Microsoft.SharePoint
             WebData root = new WebData { Site = site, ServerRelativeUrl = serverRelativeUrl, Title = title };
             site.RootWeb = root;
             site.Webs.Add(root);
-            string[][] roles = { new[] { "Full Control", ((ulong)SPBasePermissions.FullMask).ToString() }, new[] { "Contribute", ((ulong)(SPBasePermissions.ViewListItems | SPBasePermissions.AddListItems | SPBasePermissions.EditListItems | SPBasePermissions.DeleteListItems | SPBasePermissions.OpenItems | SPBasePermissions.ViewPages | SPBasePermissions.Open)).ToString() }, new[] { "Read", ((ulong)(SPBasePermissions.ViewListItems | SPBasePermissions.OpenItems | SPBasePermissions.ViewPages | SPBasePermissions.Open)).ToString() } };
-            for (int i = 0; i < roles.Length; i++)
-                site.RoleDefinitions.Add(new RoleDefinitionData { Id = 1073741825 + i, Name = roles[i][0], Permissions = (SPBasePermissions)ulong.Parse(roles[i][1]) });
+            SPBasePermissions read = SPBasePermissions.ViewListItems | SPBasePermissions.OpenItems | SPBasePermissions.ViewPages | SPBasePermissions.Open;
+            string[] names = { "Full Control", "Contribute", "Read" };
+            SPBasePermissions[] permissions = { SPBasePermissions.FullMask, read | SPBasePermissions.AddListItems | SPBasePermissions.EditListItems | SPBasePermissions.DeleteListItems, read };
+            for (int i = 0; i < names.Length; i++)
+                site.RoleDefinitions.Add(new RoleDefinitionData { Id = 1073741825 + i, Name = names[i], Permissions = permissions[i] });
             lock (FarmStore.Lock) FarmStore.Sites.Add(site);
             SPSite result = new SPSite(site);
             SPWeb web = result.OpenWeb();
