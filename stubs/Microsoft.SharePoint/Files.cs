@@ -74,19 +74,7 @@ namespace Microsoft.SharePoint
             get
             {
                 if (list == null) return looseExists;
-                return path.Length == 0 || FolderItem != null;
-            }
-        }
-
-        private ItemData FolderItem
-        {
-            get
-            {
-                if (list == null || path.Length == 0) return null;
-                int slash = path.LastIndexOf('/');
-                string parent = slash < 0 ? "" : path.Substring(0, slash), leaf = path.Substring(slash + 1);
-                lock (FarmStore.Lock)
-                    return list.Items.Find(i => i.IsFolder && string.Equals(i.FolderUrl, parent, StringComparison.OrdinalIgnoreCase) && string.Equals(i.LeafName, leaf, StringComparison.OrdinalIgnoreCase));
+                return path.Length == 0 || Item != null;
             }
         }
 
@@ -110,8 +98,8 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                ItemData item = FolderItem;
-                return item == null ? null : new SPListItem(SPList.Wrap(web, list), item);
+                SPListItem item = list == null || path.Length == 0 ? null : SPList.Wrap(web, list).FindItemByPath(path);
+                return item != null && item.Data.IsFolder ? item : null;
             }
         }
 
