@@ -215,8 +215,7 @@ namespace Microsoft.SharePoint
 
         internal static string CombinePath(string a, string b)
         {
-            if (string.IsNullOrEmpty(b)) return a;
-            return a.TrimEnd('/') + "/" + b.TrimStart('/');
+            return Utilities.SPUrlUtility.CombineUrl(a, b);
         }
 
         /// <summary>Reads every TEMPLATE/FEATURES/*/feature.xml of the hive.</summary>
