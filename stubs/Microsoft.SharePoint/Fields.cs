@@ -86,37 +86,21 @@ namespace Microsoft.SharePoint
 
         public SPWeb Web { get { return list.ParentWeb; } }
 
-        public SPField this[Guid id]
-        {
-            get
-            {
-                FieldData f = list.Data.Fields.Find(x => x.Id == id);
-                if (f == null) throw new ArgumentException("Value does not fall within the expected range.");
-                return SPField.Wrap(list, f);
-            }
-        }
+        public SPField this[Guid id] { get { return Found(list.Data.Fields.Find(x => x.Id == id)); } }
 
-        public SPField this[string strDisplayName]
-        {
-            get
-            {
-                FieldData f = list.Data.Fields.Find(x => string.Equals(x.Title, strDisplayName, StringComparison.OrdinalIgnoreCase));
-                if (f == null) throw new ArgumentException("Value does not fall within the expected range.");
-                return SPField.Wrap(list, f);
-            }
-        }
+        public SPField this[string strDisplayName] { get { return Found(list.Data.Fields.Find(x => string.Equals(x.Title, strDisplayName, StringComparison.OrdinalIgnoreCase))); } }
 
         public SPField GetField(string strName)
         {
-            FieldData f = list.Data.Fields.Find(x => string.Equals(x.Title, strName, StringComparison.OrdinalIgnoreCase))
-                ?? list.Data.Fields.Find(x => string.Equals(x.InternalName, strName, StringComparison.OrdinalIgnoreCase));
-            if (f == null) throw new ArgumentException("Value does not fall within the expected range.");
-            return SPField.Wrap(list, f);
+            return Found(list.Data.Fields.Find(x => string.Equals(x.Title, strName, StringComparison.OrdinalIgnoreCase))
+                ?? list.Data.Fields.Find(x => string.Equals(x.InternalName, strName, StringComparison.OrdinalIgnoreCase)));
         }
 
-        public SPField GetFieldByInternalName(string strName)
+        public SPField GetFieldByInternalName(string strName) { return Found(list.Data.Fields.Find(x => string.Equals(x.InternalName, strName, StringComparison.OrdinalIgnoreCase))); }
+
+        /// <summary>The field found, or the error SharePoint gives for a field that is not there.</summary>
+        private SPField Found(FieldData f)
         {
-            FieldData f = list.Data.Fields.Find(x => string.Equals(x.InternalName, strName, StringComparison.OrdinalIgnoreCase));
             if (f == null) throw new ArgumentException("Value does not fall within the expected range.");
             return SPField.Wrap(list, f);
         }
