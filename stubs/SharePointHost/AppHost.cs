@@ -25,8 +25,6 @@ namespace SharePointHost
     /// </summary>
     public class AppHost : MarshalByRefObject
     {
-        private string webRoot;
-
         public override object InitializeLifetimeService() { return null; }
 
         /// <summary>Creates the farm: the site collection at "/", a document library and a list (e-mail aliases "documents" and "tasks"), every feature of the hive activated.</summary>
@@ -34,10 +32,9 @@ namespace SharePointHost
         public string[] Start(Dictionary<string, string> settings)
         {
             FarmSettings farm = FarmStore.Settings;
-            webRoot = settings["WebRoot"];
             farm.ServerUrl = settings["ServerUrl"];
             farm.HiveRoot = settings["HiveRoot"];
-            farm.WebRoot = webRoot;
+            farm.WebRoot = settings["WebRoot"];
             farm.CurrentUserLogin = settings["CurrentUserLogin"];
             farm.SmtpServer = settings["SmtpServer"];
             farm.SmtpPort = int.Parse(settings["SmtpPort"]);
@@ -93,7 +90,7 @@ namespace SharePointHost
             int q = rawUrl.IndexOf('?');
             string path = Uri.UnescapeDataString(q < 0 ? rawUrl : rawUrl.Substring(0, q)), query = q < 0 ? "" : rawUrl.Substring(q + 1);
             if (path == "/") path = "/default.aspx";
-            string physical = Path.Combine(webRoot, path.TrimStart('/'));
+            string webRoot = FarmStore.Settings.WebRoot, physical = Path.Combine(webRoot, path.TrimStart('/'));
             if (!File.Exists(physical) && !Directory.Exists(physical))
             {
                 // A list's URL: its documents are served from the farm, its views by the host's list page.
