@@ -77,7 +77,7 @@ namespace SharePointHost
             string extension = Path.GetExtension(file).ToLowerInvariant();
             if (extension != ".dll" && extension != ".exe") return false;
             string name = Path.GetFileNameWithoutExtension(file);
-            return name == "Microsoft.SharePoint" || name == "SharePointHost" || name.StartsWith("PelteNix") && name != "PelteNix.Tests" || name.IndexOf("Example", StringComparison.OrdinalIgnoreCase) >= 0;
+            return name == "Microsoft.SharePoint" || name == "SharePointHost" || name.StartsWith("PelteNix") && name != "PelteNix.Tests";
         }
 
         private static void Copy(string source, string target)
