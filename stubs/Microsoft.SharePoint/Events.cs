@@ -77,7 +77,6 @@ namespace Microsoft.SharePoint
 
         internal SPEventReceiverDefinition(SPList list, EventReceiverData record) { this.list = list; this.record = record; }
 
-        public Guid Id { get { return record.Id; } }
         public string Name { get { return record.Name; } set { record.Name = value; } }
         public string Assembly { get { return record.Assembly; } set { record.Assembly = value; } }
         public string Class { get { return record.Class; } set { record.Class = value; } }

@@ -105,7 +105,6 @@ namespace Microsoft.SharePoint
 
     internal class EventReceiverData
     {
-        public Guid Id = Guid.NewGuid();
         public string Name, Assembly, Class, Data, Filter;
         public int SequenceNumber;
         public SPEventReceiverType Type;
@@ -130,7 +129,7 @@ namespace Microsoft.SharePoint
     internal class UserData
     {
         public int Id;
-        public string LoginName, Name, Email, Notes;
+        public string LoginName, Name, Email;
     }
 
     internal class GroupData

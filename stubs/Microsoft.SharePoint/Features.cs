@@ -28,7 +28,6 @@ namespace Microsoft.SharePoint
         private string Attribute(string name) { return document.DocumentElement.GetAttribute(name); }
 
         public Guid Id { get { return new Guid(Attribute("Id")); } }
-        public string Scope { get { return Attribute("Scope"); } }
         public Version Version { get { return string.IsNullOrEmpty(Attribute("Version")) ? new Version(0, 0, 0, 0) : new Version(Attribute("Version")); } }
         public string RootDirectory { get { return rootDirectory; } }
         public SPFeaturePropertyCollection Properties { get { return properties; } }

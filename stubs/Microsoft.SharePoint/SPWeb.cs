@@ -48,8 +48,8 @@ namespace Microsoft.SharePoint
         public SPWebCollection Webs { get { return new SPWebCollection(Data.Site.Webs.FindAll(w => w.Parent == Data)); } }
         public SPFolder RootFolder { get { return new SPFolder(this, null, ""); } }
 
-        public SPUserCollection SiteUsers { get { return new SPUserCollection(this, null); } }
-        public SPUserCollection AllUsers { get { return new SPUserCollection(this, null); } }
+        public SPUserCollection SiteUsers { get { return new SPUserCollection(this); } }
+        public SPUserCollection AllUsers { get { return new SPUserCollection(this); } }
         public SPGroupCollection SiteGroups { get { return new SPGroupCollection(this, false); } }
         public SPGroupCollection Groups { get { return new SPGroupCollection(this, true); } }
         public IList<SPGroup> AssociatedGroups { get { return new AssociatedGroupList(this); } }

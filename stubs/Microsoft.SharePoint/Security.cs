@@ -58,9 +58,6 @@ namespace Microsoft.SharePoint
         public override string Name { get { return Data.Name; } }
         public override string LoginName { get { return Data.Name; } }
 
-        /// <summary>The users of the group.</summary>
-        public SPUserCollection Users { get { return new SPUserCollection(Web, Data); } }
-
         public void AddUser(SPUser user)
         {
             lock (FarmStore.Lock) if (!Data.MemberIds.Contains(user.ID)) Data.MemberIds.Add(user.ID);
@@ -70,17 +67,12 @@ namespace Microsoft.SharePoint
     public class SPUserCollection : IEnumerable
     {
         private readonly SPWeb web;
-        private readonly GroupData group;
 
-        internal SPUserCollection(SPWeb web, GroupData group) { this.web = web; this.group = group; }
+        internal SPUserCollection(SPWeb web) { this.web = web; }
 
         private List<UserData> Users
         {
-            get
-            {
-                lock (FarmStore.Lock)
-                    return group == null ? new List<UserData>(web.Data.Site.Users) : web.Data.Site.Users.FindAll(u => group.MemberIds.Contains(u.Id));
-            }
+            get { lock (FarmStore.Lock) return new List<UserData>(web.Data.Site.Users); }
         }
 
         public int Count { get { return Users.Count; } }
@@ -113,13 +105,8 @@ namespace Microsoft.SharePoint
             lock (FarmStore.Lock)
             {
                 SiteData site = web.Data.Site;
-                UserData user = site.Users.Find(u => string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase));
-                if (user == null)
-                {
-                    user = new UserData { Id = site.NextPrincipalId++, LoginName = loginName, Email = email, Name = name, Notes = notes };
-                    site.Users.Add(user);
-                }
-                if (group != null && !group.MemberIds.Contains(user.Id)) group.MemberIds.Add(user.Id);
+                if (!site.Users.Exists(u => string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase)))
+                    site.Users.Add(new UserData { Id = site.NextPrincipalId++, LoginName = loginName, Email = email, Name = name });
             }
         }
 
