@@ -97,7 +97,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPEventReceiverDefinitionCollection : System.Collections.IEnumerable
+    public class SPEventReceiverDefinitionCollection
     {
         private readonly SPList list;
 
@@ -107,13 +107,6 @@ namespace Microsoft.SharePoint
         public int Count { get { lock (FarmStore.Lock) return list.Data.EventReceivers.Count; } }
         public SPEventReceiverDefinition this[int index] { get { lock (FarmStore.Lock) return new SPEventReceiverDefinition(list, list.Data.EventReceivers[index]); } }
         public SPEventReceiverDefinition Add() { return new SPEventReceiverDefinition(list, new EventReceiverData()); }
-
-        public System.Collections.IEnumerator GetEnumerator()
-        {
-            List<EventReceiverData> snapshot;
-            lock (FarmStore.Lock) snapshot = new List<EventReceiverData>(list.Data.EventReceivers);
-            foreach (EventReceiverData d in snapshot) yield return new SPEventReceiverDefinition(list, d);
-        }
     }
 
     /// <summary>Calls the receivers registered on a list: -ing events before a change, -ed after, unless firing is disabled.</summary>

@@ -1,6 +1,5 @@
 // Stand-in for SharePoint: fields, field collections and field values.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 
@@ -79,7 +78,7 @@ namespace Microsoft.SharePoint
         public Guid LookupWebId { get { return Data.LookupWebId == Guid.Empty && List != null ? List.ParentWeb.ID : Data.LookupWebId; } }
     }
 
-    public class SPFieldCollection : IEnumerable
+    public class SPFieldCollection
     {
         private readonly SPList list;
         internal SPFieldCollection(SPList list) { this.list = list; }
@@ -104,8 +103,6 @@ namespace Microsoft.SharePoint
             if (f == null) throw new ArgumentException("Value does not fall within the expected range.");
             return SPField.Wrap(list, f);
         }
-
-        public IEnumerator GetEnumerator() { foreach (FieldData f in list.Data.Fields) yield return SPField.Wrap(list, f); }
     }
 
     public class SPFieldLookupValue

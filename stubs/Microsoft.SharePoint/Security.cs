@@ -64,7 +64,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPUserCollection : IEnumerable
+    public class SPUserCollection
     {
         private readonly SPWeb web;
 
@@ -74,8 +74,6 @@ namespace Microsoft.SharePoint
         {
             get { lock (FarmStore.Lock) return new List<UserData>(web.Data.Site.Users); }
         }
-
-        public int Count { get { return Users.Count; } }
 
         internal SPUser Find(string loginName)
         {
@@ -109,11 +107,9 @@ namespace Microsoft.SharePoint
                     site.Users.Add(new UserData { Id = site.NextPrincipalId++, LoginName = loginName, Email = email, Name = name });
             }
         }
-
-        public IEnumerator GetEnumerator() { foreach (UserData u in Users) yield return new SPUser(web, u); }
     }
 
-    public class SPGroupCollection : IEnumerable
+    public class SPGroupCollection
     {
         private readonly SPWeb web;
         private readonly bool webOnly;
@@ -128,8 +124,6 @@ namespace Microsoft.SharePoint
                     return webOnly ? web.Data.Site.Groups.FindAll(g => web.Data.RoleAssignments.Exists(r => r.PrincipalId == g.Id)) : new List<GroupData>(web.Data.Site.Groups);
             }
         }
-
-        public int Count { get { return Groups.Count; } }
 
         public SPGroup this[string name]
         {
@@ -153,8 +147,6 @@ namespace Microsoft.SharePoint
                 site.Groups.Add(group);
             }
         }
-
-        public IEnumerator GetEnumerator() { foreach (GroupData g in Groups) yield return new SPGroup(web, g); }
     }
 
     public class SPRoleDefinition
@@ -164,7 +156,7 @@ namespace Microsoft.SharePoint
         public string Name { get { return Data.Name; } }
     }
 
-    public class SPRoleDefinitionCollection : IEnumerable
+    public class SPRoleDefinitionCollection
     {
         private readonly SPWeb web;
         internal SPRoleDefinitionCollection(SPWeb web) { this.web = web; }
@@ -178,8 +170,6 @@ namespace Microsoft.SharePoint
                 return new SPRoleDefinition(role);
             }
         }
-
-        public IEnumerator GetEnumerator() { foreach (RoleDefinitionData r in web.Data.Site.RoleDefinitions) yield return new SPRoleDefinition(r); }
     }
 
     public class SPRoleDefinitionBindingCollection : IEnumerable
@@ -216,7 +206,7 @@ namespace Microsoft.SharePoint
         public SPRoleDefinitionBindingCollection RoleDefinitionBindings { get { return new SPRoleDefinitionBindingCollection(Data.RoleDefinitionNames, principal.Web.Data.Site); } }
     }
 
-    public class SPRoleAssignmentCollection : IEnumerable
+    public class SPRoleAssignmentCollection
     {
         private readonly SPWeb web;
         private readonly List<RoleAssignmentData> assignments;
@@ -243,17 +233,6 @@ namespace Microsoft.SharePoint
             lock (FarmStore.Lock) data = assignments.Find(a => a.PrincipalId == principal.ID);
             if (data == null) throw new ArgumentException("Cannot find an assignment for " + principal.LoginName + ".");
             return new SPRoleAssignment(principal, data);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            foreach (RoleAssignmentData data in assignments)
-            {
-                UserData user = web.Data.Site.Users.Find(u => u.Id == data.PrincipalId);
-                GroupData group = web.Data.Site.Groups.Find(g => g.Id == data.PrincipalId);
-                SPPrincipal principal = user != null ? (SPPrincipal)new SPUser(web, user) : group != null ? new SPGroup(web, group) : null;
-                yield return new SPRoleAssignment(principal, data);
-            }
         }
 
         /// <summary>The permissions these assignments give a user, directly or through a group.</summary>
