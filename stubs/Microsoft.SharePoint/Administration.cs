@@ -108,7 +108,6 @@ namespace Microsoft.SharePoint.Administration
     {
         private readonly List<SPJobDefinition> jobs;
         internal SPJobDefinitionCollection(List<SPJobDefinition> jobs) { this.jobs = new List<SPJobDefinition>(jobs); }
-        public int Count { get { return jobs.Count; } }
         public IEnumerator GetEnumerator() { return jobs.GetEnumerator(); }
     }
 

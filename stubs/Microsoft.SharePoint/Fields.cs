@@ -19,7 +19,7 @@ namespace Microsoft.SharePoint
 
         public Guid Id { get { return Data.Id; } }
         public string InternalName { get { return Data.InternalName; } }
-        public string Title { get { return Data.Title; } set { Data.Title = value; SetFieldAttributeValue("DisplayName", value); } }
+        public string Title { get { return Data.Title; } }
         public string TypeAsString { get { return Data.Type; } }
 
         public string SchemaXml

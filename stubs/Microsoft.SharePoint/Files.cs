@@ -17,7 +17,6 @@ namespace Microsoft.SharePoint
         public bool Exists { get { return item != null; } }
         public SPListItem Item { get { return item; } }
         public bool InDocumentLibrary { get { return item != null && item.ParentList.Data.IsDocumentLibrary; } }
-        public string Name { get { return item != null ? item.Data.LeafName : url.Substring(url.LastIndexOf('/') + 1); } }
         public string ServerRelativeUrl { get { return item != null ? FarmStore.CombinePath(web.ServerRelativeUrl, item.Url) : url; } }
         public string ProgID { get { return item == null ? null : item.Data.Values.ContainsKey("HTML_x0020_File_x0020_Type") ? Convert.ToString(item.Data.Values["HTML_x0020_File_x0020_Type"]) : null; } }
 
