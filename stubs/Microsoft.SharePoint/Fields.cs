@@ -117,27 +117,17 @@ namespace Microsoft.SharePoint
             value = parts.Length > 1 ? parts[1] : null;
         }
 
-        public SPFieldLookupValue(int lookupId, string lookupValue) { id = lookupId; value = lookupValue; }
-
         public int LookupId { get { return id; } }
         public string LookupValue { get { return value; } }
-        public override string ToString() { return id + ";#" + value; }
     }
 
     public class SPFieldLookupValueCollection : List<SPFieldLookupValue>
     {
-        public SPFieldLookupValueCollection() { }
-
         public SPFieldLookupValueCollection(string fieldValue)
         {
             string[] parts = (fieldValue ?? "").Split(new[] { ";#" }, StringSplitOptions.None);
             for (int i = 0; i + 1 < parts.Length; i += 2)
                 Add(new SPFieldLookupValue(parts[i] + ";#" + parts[i + 1]));
-        }
-
-        public override string ToString()
-        {
-            return string.Join(";#", ConvertAll(v => v.ToString()).ToArray());
         }
     }
 
