@@ -111,18 +111,15 @@ namespace Microsoft.SharePoint
     {
         internal readonly Guid Type;
         internal readonly DateTime DeliveryDate;
-        private readonly Guid id, siteId, webId, parentId, itemGuid, batchId;
-        private readonly int itemId, userId;
-        private readonly byte[] binaryPayload;
-        private readonly string textPayload;
+        private readonly Guid siteId, webId, parentId, itemGuid;
+        private readonly int itemId;
 
-        internal SPWorkItem(Guid id, DateTime deliveryDate, Guid type, Guid siteId, Guid webId, Guid parentId, int itemId, Guid itemGuid, Guid batchId, int userId, byte[] binaryPayload, string textPayload)
+        internal SPWorkItem(DateTime deliveryDate, Guid type, Guid siteId, Guid webId, Guid parentId, int itemId, Guid itemGuid)
         {
-            this.id = id; DeliveryDate = deliveryDate; Type = type; this.siteId = siteId; this.webId = webId; this.parentId = parentId;
-            this.itemId = itemId; this.itemGuid = itemGuid; this.batchId = batchId; this.userId = userId; this.binaryPayload = binaryPayload; this.textPayload = textPayload;
+            DeliveryDate = deliveryDate; Type = type; this.siteId = siteId; this.webId = webId; this.parentId = parentId;
+            this.itemId = itemId; this.itemGuid = itemGuid;
         }
 
-        public Guid Id { get { return id; } }
         public Guid SiteId { get { return siteId; } }
         public Guid WebId { get { return webId; } }
         public Guid ParentId { get { return parentId; } }

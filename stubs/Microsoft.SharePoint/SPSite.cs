@@ -49,7 +49,7 @@ namespace Microsoft.SharePoint
         public Guid AddWorkItem(Guid gWorkItemId, DateTime schdDateTime, Guid gWorkItemType, Guid gWebId, Guid gParentId, int nItemId, bool fSetWebId, Guid gItemGuid, Guid gBatchId, int nUserId, byte[] rgbBinaryPayload, string strTextPayload, Guid gProcessingId)
         {
             if (gWorkItemId == Guid.Empty) gWorkItemId = Guid.NewGuid();
-            SPWorkItem item = new SPWorkItem(gWorkItemId, schdDateTime, gWorkItemType, Data.Id, gWebId, gParentId, nItemId, gItemGuid, gBatchId, nUserId, rgbBinaryPayload, strTextPayload);
+            SPWorkItem item = new SPWorkItem(schdDateTime, gWorkItemType, Data.Id, gWebId, gParentId, nItemId, gItemGuid);
             lock (FarmStore.Lock) Data.Database.WorkItems.Add(item);
             return gWorkItemId;
         }
