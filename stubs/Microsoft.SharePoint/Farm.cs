@@ -135,7 +135,7 @@ namespace Microsoft.SharePoint
     internal class GroupData
     {
         public int Id;
-        public string Name, Description;
+        public string Name;
         public List<int> MemberIds = new List<int>();
     }
 

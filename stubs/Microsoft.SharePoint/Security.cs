@@ -142,7 +142,7 @@ namespace Microsoft.SharePoint
                 SiteData site = web.Data.Site;
                 if (site.Groups.Exists(g => string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase)) || site.Users.Exists(u => string.Equals(u.LoginName, name, StringComparison.OrdinalIgnoreCase)))
                     throw new SPException("The specified name is already in use.");
-                GroupData group = new GroupData { Id = site.NextPrincipalId++, Name = name, Description = description };
+                GroupData group = new GroupData { Id = site.NextPrincipalId++, Name = name };
                 if (defaultUser != null) group.MemberIds.Add(defaultUser.ID);
                 site.Groups.Add(group);
             }
