@@ -79,15 +79,8 @@ namespace Microsoft.SharePoint
     public class SPFeatureCollection : IEnumerable
     {
         private readonly List<FeatureData> features;
-        private readonly SPSite site;
-        private readonly SPWeb web;
 
-        internal SPFeatureCollection(List<FeatureData> features, SPSite site, SPWeb web)
-        {
-            this.features = features;
-            this.site = site;
-            this.web = web;
-        }
+        internal SPFeatureCollection(List<FeatureData> features) { this.features = features; }
 
         public IEnumerator GetEnumerator()
         {
@@ -111,7 +104,7 @@ namespace Microsoft.SharePoint
             }
             SPFeatureReceiver receiver = definition.CreateReceiver();
             if (receiver != null)
-                receiver.FeatureActivated(new SPFeatureReceiverProperties(definition, (object)web ?? site));
+                receiver.FeatureActivated(new SPFeatureReceiverProperties());
             return new SPFeature(data);
         }
     }
@@ -126,8 +119,6 @@ namespace Microsoft.SharePoint
 
     public class SPFeatureReceiverProperties
     {
-        internal readonly SPFeatureDefinition Definition;
-        internal readonly object Parent;
-        internal SPFeatureReceiverProperties(SPFeatureDefinition definition, object parent) { Definition = definition; Parent = parent; }
+        internal SPFeatureReceiverProperties() { }
     }
 }

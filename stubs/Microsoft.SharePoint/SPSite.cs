@@ -23,7 +23,7 @@ namespace Microsoft.SharePoint
 
         public SPWebApplication WebApplication { get { return SPWebApplication.Local; } }
 
-        public SPFeatureCollection Features { get { return new SPFeatureCollection(Data.Features, this, null); } }
+        public SPFeatureCollection Features { get { return new SPFeatureCollection(Data.Features); } }
 
         public SPWebCollection AllWebs { get { return new SPWebCollection(Data.Webs); } }
 

@@ -44,7 +44,7 @@ namespace Microsoft.SharePoint
         }
 
         public SPListCollection Lists { get { return new SPListCollection(this); } }
-        public SPFeatureCollection Features { get { return new SPFeatureCollection(Data.Features, Site, this); } }
+        public SPFeatureCollection Features { get { return new SPFeatureCollection(Data.Features); } }
         public SPWebCollection Webs { get { return new SPWebCollection(Data.Site.Webs.FindAll(w => w.Parent == Data)); } }
         public SPFolder RootFolder { get { return new SPFolder(this, null, ""); } }
 
