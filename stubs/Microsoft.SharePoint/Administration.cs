@@ -89,8 +89,7 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPContentDatabase
     {
-        internal readonly ContentDatabaseData Data;
-        internal SPContentDatabase(ContentDatabaseData data) { Data = data; }
+        internal SPContentDatabase() { }
     }
 
     public class SPWebApplication
@@ -170,7 +169,7 @@ namespace Microsoft.SharePoint.Administration
             lock (FarmStore.Lock) due = database.WorkItems.FindAll(w => w.Type == WorkItemType() && w.DeliveryDate <= now);
             if (due.Count == 0) return;
             bool continueProcessing = true;
-            ProcessWorkItems(new SPContentDatabase(database), new SPWorkItemCollection(due), ref continueProcessing);
+            ProcessWorkItems(new SPContentDatabase(), new SPWorkItemCollection(due), ref continueProcessing);
             lock (FarmStore.Lock) database.WorkItems.RemoveAll(due.Contains);
         }
 
