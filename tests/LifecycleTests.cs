@@ -92,6 +92,34 @@ namespace PelteNix.Tests
             Assert.Equal(0, list.EventReceivers.Count);
         }
 
+        /// <summary>A list feature's receiver for deletions, as an author would register it.</summary>
+        public class DeletionWatcher : ListFeatureItemEventReceiver
+        {
+            public static List<string> Seen = new List<string>();
+            public string Stamp { get; set; }
+            public override void ItemDeleted(SPItemEventProperties properties, ListFeature listFeature) { Seen.Add(listFeature.Id + " " + Stamp); }
+        }
+
+        [Fact]
+        public void DeletingAnItemReachesTheActiveInstanceWithItsSettings()
+        {
+            SPWeb web = TestFarm.NewWeb(Stamp);
+            SPList list = web.Lists["Tasks"];
+            ListFeature feature = ListFeatureDefinition.Instantiate(web, Stamp).AddTo(list);
+            feature.Settings.Get("Stamp").Value = "Gone";
+            feature.Activate();
+            SPEventReceiverDefinition receiver = list.EventReceivers.Add();
+            receiver.Type = SPEventReceiverType.ItemDeleted;
+            receiver.Assembly = typeof(DeletionWatcher).Assembly.FullName;
+            receiver.Class = typeof(DeletionWatcher).FullName;
+            receiver.Data = new ListFeatureCompiledReceiverData(feature.TrackerData, null).Compiled;
+            receiver.Update();
+            SPListItem item = list.Items.Add();
+            item.Update();
+            list.GetItemById(item.ID).Delete();
+            Assert.Contains(feature.Id + " Gone", DeletionWatcher.Seen);
+        }
+
         [Fact]
         public void ReceiversStayWhileAnotherInstanceIsActiveAndAllGoWithTheLast()
         {

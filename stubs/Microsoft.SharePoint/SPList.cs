@@ -302,6 +302,20 @@ namespace Microsoft.SharePoint
             }
             EventDispatcher.FireItem(this, after);
         }
+
+        /// <summary>Deletes the item (and, for a folder, what it holds), firing ItemDeleting and ItemDeleted.</summary>
+        public void Delete()
+        {
+            EventDispatcher.FireItem(this, SPEventReceiverType.ItemDeleting);
+            lock (FarmStore.Lock)
+            {
+                string path = FarmStore.CombinePath(Data.FolderUrl, Data.LeafName).Trim('/');
+                list.Data.Items.Remove(Data);
+                if (Data.IsFolder)
+                    list.Data.Items.RemoveAll(i => i.FolderUrl == path || i.FolderUrl.StartsWith(path + "/"));
+            }
+            EventDispatcher.FireItem(this, SPEventReceiverType.ItemDeleted);
+        }
     }
 
     public class SPListItemCollection : IEnumerable
