@@ -68,6 +68,7 @@ namespace PelteNix.Tests
             Assert.Equal("Lists", folder.Name);
             Assert.Equal(string.Empty, folder.Extension);
             Assert.Equal("/sites/a.b/Lists", folder.FullPath);
+            Assert.Equal("http://intranet.example/default.aspx", new UrlPath("http://intranet.example/default.aspx").FullPath);
 
             Assert.True(UrlPath.IsPathSubsumed("/Sites/A/Lists/x", "/sites/a"));
             Assert.False(UrlPath.IsPathSubsumed("/sites/b", "/sites/a"));
@@ -116,8 +117,8 @@ namespace PelteNix.Tests
         {
             Dictionary dictionary = new Dictionary();
             TextParser parser = TextParser.Default;
-            Assert.Equal("Hi Doc, DOC in List Name " + DateTime.Now.Year + " [Missing]", parser.ParseText("Hi [Title], [Title,upper] in [list:Name] [d:yyyy] [Missing,upper]", dictionary));
-            Assert.Equal("Hi [Title], [Title,upper] in [list:Name] [d:yyyy] [Missing,upper]", dictionary.Wholes[0]);
+            Assert.Equal("Hi Doc, DOC in List Name " + DateTime.Now.Year + " [Missing]", parser.ParseText("Hi [Title], [Title,upper] in [Name:list] [yyyy:d] [Missing,upper]", dictionary));
+            Assert.Equal("Hi [Title], [Title,upper] in [Name:list] [yyyy:d] [Missing,upper]", dictionary.Wholes[0]);
             parser.OnNullMode = OnNullMode.EmptyString;
             Assert.Equal("a  c ", parser.ParseText("a [Missing] [x:y]c [open", dictionary));
             parser.CustomFiller = "?";

@@ -72,6 +72,11 @@ namespace PelteNix.Tests
             outer.And(inner);
             outer.OrderBy("Title");
             Assert.Equal(new[] { "alphabet", "beta", "delta" }, Titles(list.GetItems(outer.ToQuery(true))));
+
+            AddItem(list, "", "R&D <1>", 5);
+            SPQueryBuilder text = new SPQueryBuilder();
+            text.AndEquals("Title", "R&D <1>");
+            Assert.Equal(new[] { "R&D <1>" }, Titles(list.GetItems(text.ToQuery())));
         }
 
         [Fact]
@@ -112,7 +117,7 @@ namespace PelteNix.Tests
             Assert.Equal(ann.ID, SPHelper.GetUser(asmith, web).ID);
             Assert.Null(SPHelper.GetUser("nobody", web));
             Assert.Equal(new[] { john.ID, ann.ID }, SPHelper.GetUsers(john.ID + ";#John;#" + ann.ID + ";#Ann", web).ConvertAll(u => u.ID));
-            Assert.Equal(new[] { ann.ID }, SPHelper.GetUsers("nobody," + asmith, web).ConvertAll(u => u.ID));
+            Assert.Equal(new[] { john.ID, ann.ID }, SPHelper.GetUsers("nobody," + jdoe + "," + asmith, web).ConvertAll(u => u.ID));
             Assert.Null(SPHelper.GetUsers("nobody", web));
             Assert.Equal(new[] { john.ID, ann.ID }, SPHelper.ExtractUsers(jdoe + "|nobody|" + asmith, "|", web).ConvertAll(u => u.ID));
         }

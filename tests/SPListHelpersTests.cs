@@ -45,7 +45,8 @@ namespace PelteNix.Tests
             Assert.False(SPListItemHelper.GetBoolean(list.GetItemById(item.ID), done, true));
             object modified = list.GetItemById(item.ID)["Modified"];
             SPListItemHelper.Set(item, "Title", "set");
-            SPListItemHelper.Set(item, "Nope", "x");
+            Assert.Throws<ArgumentException>(() => SPListItemHelper.Set(item, "Nope", "x"));
+            Assert.Throws<FormatException>(() => SPListItemHelper.Set(item, list.Fields["Due"].Id, "someday"));
             SPListItem saved = list.GetItemById(item.ID);
             Assert.Equal("set", saved.Title);
             Assert.Equal(modified, saved["Modified"]);
@@ -64,7 +65,7 @@ namespace PelteNix.Tests
             Assert.Equal(SPViewScope.RecursiveAll, SPListItemHelper.Parse("RecursiveAll", SPViewScope.Default));
             Assert.Equal("x", SPListItemHelper.Parse("x", "d"));
             Assert.Null(SPListItemHelper.Parse(5, 0));
-            Assert.Throws<ArgumentException>(() => SPListItemHelper.Parse("Bogus", SPViewScope.Default));
+            Assert.Equal(SPViewScope.Default, SPListItemHelper.Parse("Bogus", SPViewScope.Default));
         }
 
         private static SPField Lookup(SPList list, string name, string lookupList, Guid webId)
@@ -129,6 +130,8 @@ namespace PelteNix.Tests
             Assert.True(new SPFieldHelper(saved).GetAttributeValueAsBool("Hidden"));
             Assert.False(new SPFieldHelper(saved).GetAttributeValueAsBool("Required"));
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(saved.SchemaXml, "Required="));
+            helper.SetAttributeValue("WebId", "none", false);
+            Assert.Throws<FormatException>(() => helper.Update());
         }
 
         [Fact]
@@ -178,6 +181,7 @@ namespace PelteNix.Tests
             Assert.Equal("~site/sub/Lists/Notes/AllItems.aspx", SPParser.GetPrefixedUrl(root, list));
             Assert.Equal("~sitecollection/Lists/Tasks", SPParser.GetPrefixedUrl(web, server + site + "/Lists/Tasks"));
             Assert.Equal("http://elsewhere/x", SPParser.GetPrefixedUrl(web, "http://elsewhere/x"));
+            Assert.Equal("~sitecollection/subway/x", SPParser.GetPrefixedUrl(web, sub + "way/x"));
 
             string url = "~SiteCollection/Lists/Tasks";
             SPParser.ParseUrlPrefixInUrl(web, ref url, SPUrlType.ServerRelativeUrl);
@@ -234,11 +238,11 @@ namespace PelteNix.Tests
             SPList list = SPHelperTests.Tasks(web);
             web.AllProperties["owner"] = "Ops";
             web.Update();
-            string text = "[Title] [item:Priority] [list:Title] [folder:Name] [web:Title] [web:owner] [site:Url] [Other] [web:nope] [d:yyyy]";
+            string text = "[Title] [Priority:item] [Title:list] [Name:folder] [Title:web] [owner:web] [Url:site] [Other] [nope:web] [yyyy:d]";
             Assert.Equal("alphabet 4 Tasks sub " + web.Title + " Ops " + web.Site.Url + " dict:Other@item dict:nope@web " + DateTime.Now.Year,
                 SPTextParser.GetParser(list.GetItemById(6)).ParseText(text, new Dictionary()));
-            Assert.Equal("alpha Tasks", SPTextParser.GetParser(list.GetItemById(2)).ParseText("[Title] [folder:Name]", new Dictionary()));
-            Assert.Equal("dict:Title@item Tasks Lists/Tasks dict:Title@item", SPTextParser.GetParser(list).ParseText("[Title] [list:Title] [folder:Url] [item:Title]", new Dictionary()));
+            Assert.Equal("alpha Tasks", SPTextParser.GetParser(list.GetItemById(2)).ParseText("[Title] [Name:folder]", new Dictionary()));
+            Assert.Equal("dict:Title@item Tasks Lists/Tasks dict:Title@item", SPTextParser.GetParser(list).ParseText("[Title] [Title:list] [Url:folder] [Title:item]", new Dictionary()));
         }
 
         [Fact]

@@ -139,6 +139,11 @@ namespace PelteNix.Tests
                 Assert.Equal("<DoIt xmlns=\"http://tempuri.org/\"><id>42</id><name>a b</name></DoIt>", envelope.DocumentElement.FirstChild.InnerXml);
             }
 
+            // A service that keeps answering with nothing gets five posts in all.
+            Responder empty = new Responder("200 OK\n", "200 OK\n", "200 OK\n", "200 OK\n", "200 OK\n", "200 OK\n", "200 OK\n");
+            new SoapService(empty.Url).Invoke("http://tempuri.org/DoIt", new object[0]);
+            Assert.Equal(5, empty.Requests.Count);
+
             // Failures are traced and swallowed.
             Responder failing = new Responder("500 Internal Server Error\n");
             new SoapService(failing.Url).Invoke("http://tempuri.org/DoIt", new object[0]);

@@ -219,11 +219,11 @@ namespace Microsoft.SharePoint
         {
             lock (FarmStore.Lock)
             {
+                // The bindings the assignment holds now are saved; a binding made after Add is not.
                 RoleAssignmentData existing = assignments.Find(a => a.PrincipalId == roleAssignment.Data.PrincipalId);
-                if (existing == null) assignments.Add(roleAssignment.Data);
-                else if (existing != roleAssignment.Data)
-                    foreach (string name in roleAssignment.Data.RoleDefinitionNames)
-                        if (!existing.RoleDefinitionNames.Contains(name)) existing.RoleDefinitionNames.Add(name);
+                if (existing == null) assignments.Add(existing = new RoleAssignmentData { PrincipalId = roleAssignment.Data.PrincipalId });
+                foreach (string name in roleAssignment.Data.RoleDefinitionNames)
+                    if (!existing.RoleDefinitionNames.Contains(name)) existing.RoleDefinitionNames.Add(name);
             }
         }
 
@@ -232,7 +232,7 @@ namespace Microsoft.SharePoint
             RoleAssignmentData data;
             lock (FarmStore.Lock) data = assignments.Find(a => a.PrincipalId == principal.ID);
             if (data == null) throw new ArgumentException("Cannot find an assignment for " + principal.LoginName + ".");
-            return new SPRoleAssignment(principal, data);
+            return new SPRoleAssignment(principal, new RoleAssignmentData { PrincipalId = data.PrincipalId, RoleDefinitionNames = new List<string>(data.RoleDefinitionNames) });
         }
 
         /// <summary>The permissions these assignments give a user, directly or through a group.</summary>

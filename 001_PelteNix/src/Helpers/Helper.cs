@@ -64,8 +64,10 @@ namespace PelteNix.Helpers
             // An unknown resource name gives a null stream, and the reader constructor then
             // throws.
             Stream stream = assembly.GetManifestResourceStream(fullId);
-            StreamReader reader = new StreamReader(stream);
-            return reader.ReadToEnd();
+            using (StreamReader reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
 		public static string GetHttpResource(string content)

@@ -37,10 +37,11 @@ namespace PelteNix.Helpers
                 SoapAction action = new SoapAction(soapAction);
                 XmlDocument xdoc = GenerateSoapEnvelope(action, parameters);
                 string response = string.Empty;
+                int posts = 0;
                 try
                 {              
                     // Posts again while the reply is empty or looks like a refresh page pointing
-                    // back to Url; there is no retry limit.
+                    // back to Url, five times in all at most.
                     do
                     {
                         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url);
@@ -64,7 +65,7 @@ namespace PelteNix.Helpers
                             response = sr.ReadToEnd();
                         }
                         Trace.TraceInformation(response);
-                    } while (string.IsNullOrEmpty(response) || HasRefreshForUrl(response, url));
+                    } while (++posts < 5 && (string.IsNullOrEmpty(response) || HasRefreshForUrl(response, url)));
                 }
                 catch (Exception ex)
                 {

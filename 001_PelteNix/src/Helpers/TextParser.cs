@@ -106,7 +106,7 @@ namespace PelteNix.Helpers
                     if (pix > 0)
                     {
                         string prefix = key.Substring(pix + 1), keyPart = key.Remove(pix);
-                        value = GetString(dictionary, prefix, wholeKey, attributes, keyPart);
+                        value = GetString(dictionary, keyPart, wholeKey, attributes, prefix);
                     }
                     else
                     {

@@ -137,7 +137,7 @@ namespace PelteNix.Helpers
             int index = path.IndexOf('/');
             if (index < 0)
             {
-                return string.Empty;
+                return path;
             }
             return path.Substring(0, index);
 

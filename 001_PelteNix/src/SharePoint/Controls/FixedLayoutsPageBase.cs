@@ -133,12 +133,13 @@ namespace PelteNix.SharePoint.Controls
         }
 
         /// <summary>
-        /// The found node is made writable so its Url can be replaced; if no node matches the key,
-        /// CurrentNode is null and this throws.
+        /// A writable copy of the found node and its parents takes the Url, so the provider's shared
+        /// node stays as it is; if no node matches the key, CurrentNode is null and this throws.
         /// </summary>
         protected void FindNode(string key, string url)
         {
             this.FindNode(key);
+            this.CurrentNode = this.CurrentNode.Clone(true);
             this.CurrentNode.ReadOnly = false;
             this.CurrentNode.Url = url;
         }

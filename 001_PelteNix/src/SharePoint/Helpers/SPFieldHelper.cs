@@ -78,14 +78,9 @@ namespace PelteNix.SharePoint.Helpers
 					foreach (var prop in props)
 						SetField(prop.Key, prop.Value, xmlDoc, attributes);
 
-					// Schema write failures are swallowed, yet the pending changes are still
-					// cleared below.
-					try
-					{
-						field.SchemaXml = xmlDoc.OuterXml;
-						field.Update();
-					}
-					catch { }
+					// A schema write failure reaches the caller, and the pending changes are kept.
+					field.SchemaXml = xmlDoc.OuterXml;
+					field.Update();
 				}
 
 				props.Clear();

@@ -57,28 +57,33 @@ namespace PelteNix.SharePoint.Helpers
             return false;
         }
         /// <summary>
-        /// Any failure yields an empty string. The site and web are only disposed when reading
-        /// succeeds.
+        /// Any failure yields an empty string. The site and web are disposed either way.
         /// </summary>
         public static string ReadFile(string absoluteUrl)
         {
             string stream = string.Empty;
+            SPSite site = null;
+            SPWeb web = null;
             try
             {
-                SPSite site = new SPSite(absoluteUrl);
-                SPWeb web = site.OpenWeb();
+                site = new SPSite(absoluteUrl);
+                web = site.OpenWeb();
                 SPFile file = web.GetFile(absoluteUrl);
 
                 // StreamReader detects the encoding from a byte order mark and otherwise reads the
                 // bytes as UTF-8.
-                StreamReader sr = new StreamReader(file.OpenBinaryStream());
-                stream = sr.ReadToEnd();
-
-                SPHelper.TryDisposeWeb(web);
-                SPHelper.TryDisposeSite(site);
+                using (StreamReader sr = new StreamReader(file.OpenBinaryStream()))
+                {
+                    stream = sr.ReadToEnd();
+                }
             }
             catch
             {
+            }
+            finally
+            {
+                SPHelper.TryDisposeWeb(web);
+                SPHelper.TryDisposeSite(site);
             }
             return stream;
         }
@@ -89,19 +94,23 @@ namespace PelteNix.SharePoint.Helpers
         public static byte[] ReadFileAsBinary(string absoluteUrl)
         {
             byte[] stream = null;
+            SPSite site = null;
+            SPWeb web = null;
             try
             {
-                SPSite site = new SPSite(absoluteUrl);
-                SPWeb web = site.OpenWeb();
+                site = new SPSite(absoluteUrl);
+                web = site.OpenWeb();
                 SPFile file = web.GetFile(absoluteUrl);
 
                 stream = file.OpenBinary();
-
-                SPHelper.TryDisposeWeb(web);
-                SPHelper.TryDisposeSite(site);
             }
             catch
             {
+            }
+            finally
+            {
+                SPHelper.TryDisposeWeb(web);
+                SPHelper.TryDisposeSite(site);
             }
             return stream;
         }

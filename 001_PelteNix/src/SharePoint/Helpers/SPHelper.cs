@@ -506,6 +506,7 @@ namespace PelteNix.SharePoint.Helpers
                 foreach (SPWeb subWeb in web.Webs)
                 {
                     DeleteWeb(subWeb);
+                    subWeb.Dispose();
                 }
             }
             catch 
@@ -790,13 +791,18 @@ namespace PelteNix.SharePoint.Helpers
                 {
                     // Contains comma separated list of account-name and/or user IDs
                     users = usersString.Split(new Char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    List<SPUser> spUsers = new List<SPUser>();
                     foreach (String user in users)
                     {
                         SPUser spUser = GetUser(user, web);
                         if(spUser != null)
                         {
-                            return new List<SPUser>(new SPUser[]{ spUser });
+                            spUsers.Add(spUser);
                         }
+                    }
+                    if (spUsers.Count > 0)
+                    {
+                        return spUsers;
                     }
                 }
                 catch { }
@@ -860,10 +866,10 @@ namespace PelteNix.SharePoint.Helpers
             if (roleDefinition != null && principal != null)
             {
                 SPRoleAssignment roleAssignment = GetRoleAssignment(securableObject.RoleAssignments, principal);
-                // The assignment is added before the binding. GetRoleAssignment returns either the
-                // existing assignment or a new, unattached one.
-                securableObject.RoleAssignments.Add(roleAssignment);
+                // The binding is made before the assignment is added, which saves both. GetRoleAssignment
+                // returns either the existing assignment or a new, unattached one.
                 roleAssignment.RoleDefinitionBindings.Add(roleDefinition);
+                securableObject.RoleAssignments.Add(roleAssignment);
 
                 return true;
             }

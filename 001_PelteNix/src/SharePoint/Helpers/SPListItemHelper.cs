@@ -266,7 +266,7 @@ namespace PelteNix.SharePoint.Helpers
         /// <summary>
         /// SystemUpdate(false) saves without touching Modified, Editor or the version history.
         /// Unsafe updates are switched on only around the save, and any failure, including a failed
-        /// save, is swallowed silently.
+        /// save, reaches the caller.
         /// </summary>
         public static void Set(SPListItem item, Guid key, object value)
         {
@@ -275,12 +275,11 @@ namespace PelteNix.SharePoint.Helpers
                 item[key] = value;
                 item.Web.AllowUnsafeUpdates = true;
                 item.SystemUpdate(false);
-                // Skipped when SystemUpdate throws, which leaves AllowUnsafeUpdates on for this
-                // web.
-                item.Web.AllowUnsafeUpdates = false;
             }
-            catch
+            finally
             {
+                // Also when SystemUpdate throws, so AllowUnsafeUpdates is not left on for this web.
+                item.Web.AllowUnsafeUpdates = false;
             }
         }
 
@@ -291,10 +290,10 @@ namespace PelteNix.SharePoint.Helpers
                 item[key] = value;
                 item.Web.AllowUnsafeUpdates = true;
                 item.SystemUpdate(false);
-                item.Web.AllowUnsafeUpdates = false;
             }
-            catch
+            finally
             {
+                item.Web.AllowUnsafeUpdates = false;
             }
         }
 
@@ -335,9 +334,15 @@ namespace PelteNix.SharePoint.Helpers
                 }
                 else if (defaultValue.GetType().IsEnum)
                 {
-                    // Enum.Parse throws on an unknown name instead of falling back to
-                    // defaultValue.
-                    return Enum.Parse(defaultValue.GetType(), value.ToString());
+                    // An unknown name falls back to defaultValue, as in the other branches.
+                    try
+                    {
+                        return Enum.Parse(defaultValue.GetType(), value.ToString());
+                    }
+                    catch (ArgumentException)
+                    {
+                        return defaultValue;
+                    }
                 }
                 else
                 {

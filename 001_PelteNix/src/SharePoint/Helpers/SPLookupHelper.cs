@@ -104,18 +104,24 @@ namespace PelteNix.SharePoint.Helpers
                     SPSite site = web.Site;
                     SPWeb lookupWeb = site.AllWebs[lookupField.LookupWebId];
 
-                    if (guid != Guid.Empty)
+                    // The web stays open as the returned list's parent web; it is disposed here
+                    // only when the list is not found.
+                    try
                     {
-                        lookupList = lookupWeb.Lists[guid];
+                        if (guid != Guid.Empty)
+                        {
+                            lookupList = lookupWeb.Lists[guid];
+                        }
+                        else
+                        {
+                            lookupList = lookupWeb.Lists[lookupField.LookupList];
+                        }
                     }
-                    else
+                    catch
                     {
-                        lookupList = lookupWeb.Lists[lookupField.LookupList];
+                        SPHelper.TryDisposeWeb(lookupWeb);
+                        throw;
                     }
-
-                    // The list is used after its web is disposed, so callers get a list whose
-                    // parent web may already be closed.
-                    SPHelper.TryDisposeWeb(lookupWeb);
                 }
                 else
                 {

@@ -76,14 +76,15 @@ namespace PelteNix.SharePoint.Helpers
             if (!url.StartsWith("http"))
             {
                 // The web test comes first because a subweb URL also starts with the site
-                // collection URL.
-                if (url.StartsWith(web.ServerRelativeUrl))
+                // collection URL. A URL matches only up to a slash, so "/sites/ab" is not under
+                // "/sites/a", and the prefix is followed by the slash even for the root web "/".
+                if ((url + "/").StartsWith(web.ServerRelativeUrl.TrimEnd('/') + "/"))
                 {
-                    url = SPUrlPrefixConstants.Site + "" + url.Substring(web.ServerRelativeUrl.Length);
+                    url = SPUrlPrefixConstants.Site + "" + url.Substring(web.ServerRelativeUrl.TrimEnd('/').Length);
                 }
-                else if (url.StartsWith(site.ServerRelativeUrl))
+                else if ((url + "/").StartsWith(site.ServerRelativeUrl.TrimEnd('/') + "/"))
                 {
-                    url = SPUrlPrefixConstants.SiteCollection + "" + url.Substring(site.ServerRelativeUrl.Length);
+                    url = SPUrlPrefixConstants.SiteCollection + "" + url.Substring(site.ServerRelativeUrl.TrimEnd('/').Length);
                 }
             }
 

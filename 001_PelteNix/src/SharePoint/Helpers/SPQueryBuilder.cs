@@ -272,8 +272,8 @@ namespace PelteNix.SharePoint.Helpers
 
         public override string ToString()
         {
-            // Field name and value are written as given, without XML escaping.
-            return string.Format("<{3}><FieldRef Name=\"{0}\" /><Value Type=\"{2}\">{1}</Value></{4}>", FieldName, ValueToTest, FieldType, Operator, Operator);
+            // The field name is written as given; the value is XML-escaped, so "&" and "<" stay text.
+            return string.Format("<{3}><FieldRef Name=\"{0}\" /><Value Type=\"{2}\">{1}</Value></{4}>", FieldName, System.Security.SecurityElement.Escape(ValueToTest), FieldType, Operator, Operator);
         }
 
         /// <summary>

@@ -22,13 +22,11 @@ namespace PelteNix.SharePoint.Helpers
             string weburl = string.Empty;
             Guid webid = Guid.Empty;
 
-            // Url and id are copied out first because the web object is disposed before the
-            // elevated block runs.
-            using (SPWeb web = listItem.Web)
-            {
-                weburl = web.Url;
-                webid = web.ID;
-            }
+            // Url and id are copied out first because the elevated block opens its own site. The
+            // item's web belongs to the caller and stays open.
+            SPWeb web = listItem.Web;
+            weburl = web.Url;
+            webid = web.ID;
 
             // The site is reopened by url inside the elevated block so that it runs with elevated
             // rights.
@@ -54,34 +52,31 @@ namespace PelteNix.SharePoint.Helpers
             });
         }
 
+        /// <summary>
+        /// The site and web opened here stay open with the returned item, which uses them; the
+        /// caller disposes them through the item's web.
+        /// </summary>
         public static SPListItem GetListItem(SPWorkItem workitem)
         {
             SPListItem result;
-            using (SPSite site = new SPSite(
-           workitem.SiteId))
-            {
-                using (SPWeb web = site.OpenWeb(workitem.WebId))
-                {
-                    // The item is found through its file, so this works only for items that have
-                    // one, such as document library items.
-                    SPFile file = web.GetFile(workitem.ItemGuid);
-                    result = web.GetListItem(file.ServerRelativeUrl);
-                }
-            }
+            SPSite site = new SPSite(
+           workitem.SiteId);
+            SPWeb web = site.OpenWeb(workitem.WebId);
+            // The item is found through its file, so this works only for items that have
+            // one, such as document library items.
+            SPFile file = web.GetFile(workitem.ItemGuid);
+            result = web.GetListItem(file.ServerRelativeUrl);
             return result;
         }
 
         public static SPWorkItemCollection GetSubCollectionFor(SPWorkItemCollection workItems, SPListItem listItem)
         {
-            using (SPWeb web = listItem.Web)
-            {
-                using (SPSite site = web.Site)
-                {
-                    // Takes the whole collection, from 0 up to Count, limited to the given site
-                    // and web.
-                    return workItems.SubCollection(site, web, 0, (uint)workItems.Count);
-                }
-            }
+            // The item's web and site belong to the caller and stay open with the collection.
+            SPWeb web = listItem.Web;
+            SPSite site = web.Site;
+            // Takes the whole collection, from 0 up to Count, limited to the given site
+            // and web.
+            return workItems.SubCollection(site, web, 0, (uint)workItems.Count);
         }
 
     }
