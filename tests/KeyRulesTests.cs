@@ -33,6 +33,7 @@ namespace PelteNix.Tests
             Assert.Equal("tracker", parsed.TrackerData);
             Assert.Equal("data", parsed.Data);
             Assert.Null(new ListFeatureCompiledReceiverData("tracker").Data);
+            Assert.Equal("data", new ListFeatureCompiledReceiverData(new ListFeatureCompiledReceiverData("", "data").Compiled).Data);
         }
 
         [Fact]

@@ -40,7 +40,10 @@ namespace PelteNix.Tests
             Assert.Single(definition.Elements.Get<ListFeatureEventsElement>());
             Assert.Equal(2, definition.Elements.Get<ListFeatureTimerJobElement>().Count);
             Assert.Equal(2, definition.Elements.Get<ListFeatureCustomActionElement>().Count);
-            Assert.False(ListFeatureDefinition.Instantiate(TestFarm.NewWeb(), Stamp).Exists);
+            SPWeb other = TestFarm.NewWeb();
+            ListFeatureDefinition missing = ListFeatureDefinition.Instantiate(other, Stamp);
+            Assert.False(missing.Exists);
+            Assert.True(missing.CanBeAddedTo(other.Lists["Tasks"]));
         }
 
         [Fact]
@@ -81,7 +84,12 @@ namespace PelteNix.Tests
             Assert.True(feature.IsActive);
             Assert.Equal(2, list.EventReceivers.Count);
             Assert.StartsWith(feature.TrackerData + ";#", list.EventReceivers[0].Data);
+            Assert.Equal(10000, list.EventReceivers[0].SequenceNumber);
 
+            // A write that fails leaves event firing on.
+            SPListItem first = list.Items.Add();
+            first.Update();
+            Assert.Throws<ArgumentException>(() => new ListFeatureItemEventReceiver().SetWithoutEventFiring(first, "Nope", "x"));
             SPListItem item = list.Items.Add();
             item["Title"] = "Task";
             item.Update();
@@ -162,11 +170,14 @@ namespace PelteNix.Tests
             Assert.Equal(feature.Id, ListFeatureTracker.Instantiate(feature.TrackerData).OpenListFeature(out openedWeb, out openedSite).Id);
 
             string versionOne = HttpUtility.UrlEncode("{" + SPHelper.GetAbsoluteUrl(list) + ";#" + feature.Id + "}");
-            list.EventReceivers[0].Data = versionOne + ";#";
+            list.EventReceivers[0].Data = versionOne + ";#A";
+            list.EventReceivers[1].Data = versionOne + ";#B";
             ListFeatureTracker converted = ListFeatureTracker.Instantiate(versionOne);
             Assert.IsType<ListFeatureTrackerVersionTwo>(converted);
             Assert.Equal(feature.TrackerData, converted.Data);
-            Assert.StartsWith(feature.TrackerData + ";#", list.EventReceivers[0].Data);
+            // Each receiver keeps its own data.
+            Assert.Equal(feature.TrackerData + ";#A", list.EventReceivers[0].Data);
+            Assert.Equal(feature.TrackerData + ";#B", list.EventReceivers[1].Data);
         }
     }
 }

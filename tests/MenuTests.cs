@@ -25,6 +25,14 @@ namespace PelteNix.Tests
 
         private static string FeatureId(string settings) { return Regex.Match(settings, "Feature=([0-9a-f-]+)").Groups[1].Value; }
 
+        /// <summary>Gives the current user the role on the list, through a page of the host.</summary>
+        private static void GiveRole(string listId, string role)
+        {
+            File.WriteAllText(Path.Combine(RunningHost.Host.WebRoot, "menutests-role.aspx"), "<%@ Page Language=\"C#\" %><%@ Import Namespace=\"Microsoft.SharePoint\" %>"
+                + "<% PelteNix.SharePoint.Helpers.SPHelper.GiveRoleTo(SPContext.Current.List, SPContext.Current.Web.CurrentUser.LoginName, Request.QueryString[\"Role\"], SPContext.Current.Web); %>");
+            Assert.Equal(200, RunningHost.Get("/menutests-role.aspx?List=" + listId + "&Role=" + role).Status);
+        }
+
         /// <summary>The scripts of the page's WebResource.axd URLs, as served.</summary>
         private static string WebResources(string page)
         {
@@ -66,9 +74,7 @@ namespace PelteNix.Tests
         [Fact]
         public void ActionsMenuOffersTheStampSettingsToThoseWhoManageTheList()
         {
-            string settings = Activate(tasks, "Stamp (example)"), role = "/menutests-role.aspx?List=" + tasks + "&Role=";
-            File.WriteAllText(Path.Combine(RunningHost.Host.WebRoot, "menutests-role.aspx"), "<%@ Page Language=\"C#\" %><%@ Import Namespace=\"Microsoft.SharePoint\" %>"
-                + "<% PelteNix.SharePoint.Helpers.SPHelper.GiveRoleTo(SPContext.Current.List, SPContext.Current.Web.CurrentUser.LoginName, Request.QueryString[\"Role\"], SPContext.Current.Web); %>");
+            string settings = Activate(tasks, "Stamp (example)");
             try
             {
                 string page = RunningHost.Get("/Lists/Tasks/AllItems.aspx").Body;
@@ -81,12 +87,12 @@ namespace PelteNix.Tests
                 Assert.Contains("value=\"Stamp (example)\"", RunningHost.Get(WebUtility.HtmlDecode(url)).Body);
 
                 // Read only on the list: no ManageLists, no entry.
-                Assert.Equal(200, RunningHost.Get(role + "Read").Status);
+                GiveRole(tasks, "Read");
                 Assert.DoesNotContain("addStandardItem(", RunningHost.Get("/Lists/Tasks/AllItems.aspx").Body);
             }
             finally
             {
-                RunningHost.Get(role + "Full Control");
+                GiveRole(tasks, "Full Control");
                 RunningHost.Post(RunningHost.Get(settings), "__EVENTTARGET", "RptControls$Delete");
             }
         }
@@ -103,6 +109,11 @@ namespace PelteNix.Tests
                 Assert.Contains("addFormSeparator(\n       '" + toolbar + "', 0);\naddFormItem(\n       '<a href=\"" + url + "\">Stamp settings</a>',\n       '" + toolbar + "', 0);", form.Body);
                 Assert.Contains("function addFormItem(buttonHtml, toolbarId, index)", form.Body);
                 Assert.Contains("value=\"Stamp (example)\"", RunningHost.Get(WebUtility.HtmlDecode(url)).Body);
+
+                // Read only: ViewListItems without ManageLists, no button.
+                GiveRole(documents, "Read");
+                Assert.DoesNotContain("Stamp settings</a>", RunningHost.Get("/Documents/Forms/DispForm.aspx?ID=2").Body);
+                GiveRole(documents, "Full Control");
 
                 // Not on the other forms, not for an item that is no document.
                 Assert.DoesNotContain("addFormItem(\n", RunningHost.Get("/Documents/Forms/EditForm.aspx?ID=2").Body);

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -44,7 +45,7 @@ namespace PelteNix.Tests
             string settings = AddActiveStamp(), job = "ListFeature.TimerJobs.StampAddItem.";
             RunningHost.Page page = RunningHost.Get(settings);
             Assert.Contains("<option selected=\"selected\" value=\"" + Environment.MachineName + "\">", page.Body);
-            Assert.Contains("commonShowModalDialog(&#39;ScheduleSelector.aspx?Value=&#39;+document.getElementById(&#39;" + job + "ScheduleString&#39;).value", page.Body);
+            Assert.Contains("commonShowModalDialog(&#39;ScheduleSelector.aspx?Value=&#39;+encodeURIComponent(document.getElementById(&#39;" + job + "ScheduleString&#39;).value)", page.Body);
             Assert.Contains(">every 5 minutes between 0 and 59</a>", page.Body);
 
             // Due in two seconds: only a job rescheduled at once adds its item now, not in five minutes.
@@ -68,6 +69,16 @@ namespace PelteNix.Tests
             Assert.Contains("value=\"hourly between 0 and 59\"", page.Body);
             page = RunningHost.Post(page, "txtSchedule", "daily at 15:00:00", "BtnOK", "OK");
             Assert.Contains("<script>window.returnValue='daily at 15:00:00';doCancel();</script>", page.Body);
+
+            // Inside a content placeholder the selector's script finds its fields by the IDs they render with.
+            File.WriteAllText(Path.Combine(RunningHost.Host.WebRoot, "scheduletests-selector.aspx"), "<%@ Page Language=\"C#\" MasterPageFile=\"~/_layouts/application.master\" %>"
+                + "<%@ Register TagPrefix=\"lf\" Namespace=\"PelteNix.SharePoint.ListFeatures.Controls\" Assembly=\"PelteNix.SharePoint.ListFeatures\" %>"
+                + "<script runat=\"server\">protected void Page_Load(object sender, EventArgs e) { Schedule.ScheduleString = \"hourly between 0 and 59\"; }</script>"
+                + "<asp:Content ContentPlaceHolderID=\"PlaceHolderMain\" runat=\"server\"><lf:ScheduleSelector ID=\"Schedule\" runat=\"server\" /></asp:Content>");
+            string body = RunningHost.Get("/scheduletests-selector.aspx").Body;
+            string hidden = Regex.Match(body, "<input type=\"hidden\" id=\"([^\"]*)\"").Groups[1].Value, link = Regex.Match(body, "<a id=\"([^\"]*)\"").Groups[1].Value;
+            Assert.Contains("getElementById(&#39;" + hidden + "&#39;).value", body);
+            Assert.Contains("getElementById(&#39;" + link + "&#39;).innerText", body);
         }
     }
 }

@@ -78,6 +78,15 @@ namespace PelteNix.Tests
             Assert.Equal(1, list.Items.Count);
         }
 
+        /// <summary>A work-item job made for one instance through the constructor that takes it.</summary>
+        public class InstanceJob : ListFeatureWorkItemJobDefinition
+        {
+            public ListFeature Handed;
+            public InstanceJob(ListFeature listFeature) : base("Instance", "Instance job", listFeature.ParentList.ParentWeb.Site.WebApplication, listFeature) { }
+            public override Guid WorkItemType() { return StampWorkItemJobDefinition.WorkItemTypeId; }
+            public override void ProcessWorkItems(SPContentDatabase db, SPWorkItemCollection workItems, ListFeature listFeature, ref bool continueProcessing) { Handed = listFeature; }
+        }
+
         [Fact]
         public void DueWorkItemIsHandedWithItsInstanceToTheWorkItemJob()
         {
@@ -90,6 +99,11 @@ namespace PelteNix.Tests
             // The receiver queued a work item for the new item; the timer calls Execute of the due job.
             FindJob(list, "StampCheckItems." + feature.Id).Execute(Guid.Empty);
             Assert.Equal("Stamped: Task (checked)", list.GetItemById(item.ID).Title);
+
+            InstanceJob job = new InstanceJob(feature);
+            list.Items.Add().Update();
+            job.Execute(Guid.Empty);
+            Assert.Equal(feature.Id, job.Handed.Id);
         }
 
         [Fact]

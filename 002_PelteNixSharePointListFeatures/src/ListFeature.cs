@@ -376,10 +376,9 @@ namespace PelteNix.SharePoint.ListFeatures
 				// Removes every key under this instance's prefix, so the instance can no longer be
 				// found or instantiated.
 				DeleteAllPropertyValue(KeyManager);
+				// Raised only when the instance is gone, not when removal was cancelled.
+				Definition.TriggerEvent(ListFeatureEventReceiverType.FeatureRemoved, this);
 			}
-			// Raised even when removal was cancelled, so FeatureRemoved does not guarantee the
-			// instance is gone.
-			Definition.TriggerEvent(ListFeatureEventReceiverType.FeatureRemoved, this);
 		}
 		public void Activate()
 		{

@@ -74,7 +74,7 @@ namespace PelteNix.SharePoint.ListFeatures
             SPUtility.Redirect(
                                 String.Format(
                                                 "{0}{1}",
-                                                SPContext.Current.Web.Url,
+                                                SPHelper.GetAbsoluteUrlOfServer(SPContext.Current.Web),
                                                 HttpContext.Current.Request.Url.PathAndQuery),
                                 SPRedirectFlags.Default,
                                 HttpContext.Current);

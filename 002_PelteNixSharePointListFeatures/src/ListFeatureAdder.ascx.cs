@@ -48,9 +48,16 @@ namespace PelteNix.SharePoint.ListFeatures
                 "window.opener.location.reload(true);",
                 true);
 
-            // Bind the repeater to the data table
-            rptrFeatureList.DataSource = BuildFeatureListDataTable();
+            // Bind the repeater to the data table, rebuilt now the feature is added
+            dtListFeatureDefinitionList = BuildFeatureListDataTable();
+            rptrFeatureList.DataSource = FeatureListDataTable;
             rptrFeatureList.DataBind();
+
+            // If repeater is empty display empty message
+            if (FeatureListDataTable.Rows.Count == 0)
+            {
+                lblEmptyFeaturesText.Text = SPHttpUtility.HtmlEncode(SPResource.GetString("NoFeaturesText"));
+            }
         }
 
         /// <summary>

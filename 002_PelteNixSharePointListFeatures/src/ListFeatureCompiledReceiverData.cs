@@ -32,10 +32,9 @@ namespace PelteNix.SharePoint.ListFeatures
             get { return string.Format("{0}{1}{2}", TrackerData, Core.SEPARATORSTRING, Data); }
             set
             {
-                // RemoveEmptyEntries shifts the tokens when tracker data is empty: ";#D" yields
-                // TrackerData "D" and Data null. Any third token is dropped, so Data must not
-                // contain the separator.
-                string[] tokens = value.Split(new string[] { Core.SEPARATORSTRING }, StringSplitOptions.RemoveEmptyEntries);
+                // Empty tokens keep their place: ";#D" yields TrackerData "" and Data "D". Any
+                // third token is dropped, so Data must not contain the separator.
+                string[] tokens = value.Split(new string[] { Core.SEPARATORSTRING }, StringSplitOptions.None);
                 if (tokens.Length > 0) TrackerData = tokens[0];
                 if (tokens.Length > 1) Data = tokens[1];
             }

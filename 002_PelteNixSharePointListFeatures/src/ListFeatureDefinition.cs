@@ -504,7 +504,8 @@ namespace PelteNix.SharePoint.ListFeatures
         /// </summary>
         protected internal static string GetPropertyValue(string key, SPFeatureDefinition featureDefinition)
         {
-            SPFeatureProperty property = featureDefinition.Properties[key];
+            // A definition that does not exist has no properties, as in GetPropertyValues.
+            SPFeatureProperty property = featureDefinition == null ? null : featureDefinition.Properties[key];
             if (property == null)
                 return null;
             else

@@ -11,11 +11,17 @@ namespace PelteNix.SharePoint.ListFeatures
             // The tracker stored in the receiver data locates the feature. A null feature or an
             // inactive one is ignored.
             ListFeature listFeature = ListFeatureTracker.Instantiate(new ListFeatureCompiledReceiverData(receiverData).TrackerData).OpenListFeature(out web, out site);
-            if (listFeature != null && listFeature.IsActive)
+            try
             {
-                listFeature.Register(this);
-                EmailReceived(list, listFeature, emailMessage, receiverData);
-                // The web and site are disposed only on the active path.
+                if (listFeature != null && listFeature.IsActive)
+                {
+                    listFeature.Register(this);
+                    EmailReceived(list, listFeature, emailMessage, receiverData);
+                }
+            }
+            finally
+            {
+                // The web and site are disposed on every path.
                 PelteNix.SharePoint.Helpers.SPHelper.TryDisposeWeb(web);
                 PelteNix.SharePoint.Helpers.SPHelper.TryDisposeSite(site);
             }

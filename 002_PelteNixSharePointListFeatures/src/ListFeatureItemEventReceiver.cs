@@ -21,11 +21,16 @@ namespace PelteNix.SharePoint.ListFeatures
         public void SetWithoutEventFiring(SPListItem item, string key, object value)
         {
             // Firing is switched off so that the item write does not raise this receiver's own
-            // events again. The value is set with no try/finally, so an exception in the write
-            // leaves firing disabled.
+            // events again, and switched on again even when the write throws.
             DisableEventFiring();
-            SPListItemHelper.Set(item, key, value);
-            EnableEventFiring();
+            try
+            {
+                SPListItemHelper.Set(item, key, value);
+            }
+            finally
+            {
+                EnableEventFiring();
+            }
         }
 
         private List<ListFeature> ComputeFeatures(SPItemEventProperties properties)

@@ -45,17 +45,23 @@ namespace PelteNix.SharePoint.ListFeatures
         public override void Execute(Guid targetInstanceId)
         {
             // The job is skipped when the feature can no longer be opened or is no longer active.
-            // In that case the web and site are not disposed here.
+            // The web and site are disposed in every case.
             SPWeb web;
             SPSite site;
             ListFeature baseFeature = ListFeatureTracker.Instantiate(ListFeatureTrackerData).
                 OpenListFeature(out web, out site);
-            if (baseFeature != null && baseFeature.IsActive)
+            try
             {
-                baseFeature.Register(this);
-                // The overload that takes a ListFeature must be overridden. The base version
-                // throws.
-                Execute(targetInstanceId, baseFeature);
+                if (baseFeature != null && baseFeature.IsActive)
+                {
+                    baseFeature.Register(this);
+                    // The overload that takes a ListFeature must be overridden. The base version
+                    // throws.
+                    Execute(targetInstanceId, baseFeature);
+                }
+            }
+            finally
+            {
                 SPHelper.TryDisposeWeb(web);
                 SPHelper.TryDisposeSite(site);
             }

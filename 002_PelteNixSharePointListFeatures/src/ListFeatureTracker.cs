@@ -180,19 +180,23 @@ namespace PelteNix.SharePoint.ListFeatures
 		protected internal bool IsDataValidListFeature()
 		{
 			bool returnValue = false;
+			SPSite site = null;
+			SPWeb web = null;
 
 			try
 			{
-				SPSite site = new SPSite(listUrl);
-				SPWeb web = site.OpenWeb();
+				site = new SPSite(listUrl);
+				web = site.OpenWeb();
 				SPList list = web.GetList(listUrl);
 
 				returnValue = ListFeature.Instantiate(listFeatureGuid, list, web) != null;
-
+			}
+			catch { }
+			finally
+			{
 				SPHelper.TryDisposeWeb(web);
 				SPHelper.TryDisposeSite(site);
 			}
-			catch { }
 
 			return returnValue;
 		}
@@ -202,7 +206,7 @@ namespace PelteNix.SharePoint.ListFeatures
 			if (listFeature != null)
 			{
 				listUrl = SPHelper.GetAbsoluteUrl(listFeature.ParentList);
-				// Only the URL is set here; the feature GUID stays empty.
+				listFeatureGuid = listFeature.Id;
 				return true;
 			}
 
@@ -215,14 +219,21 @@ namespace PelteNix.SharePoint.ListFeatures
 			web = site.OpenWeb();
 
 			string webUrl = listUrl;
-			SPList list = web.GetList(webUrl);
-			
-			ListFeature listFeature = ListFeature.Instantiate(listFeatureGuid, list, web);
-
-			if (listFeature == null)
+			ListFeature listFeature = null;
+			try
 			{
-				SPHelper.TryDisposeWeb(web);
-				SPHelper.TryDisposeSite(site);
+				SPList list = web.GetList(webUrl);
+			
+				listFeature = ListFeature.Instantiate(listFeatureGuid, list, web);
+			}
+			finally
+			{
+				// Also when no list is found at the URL.
+				if (listFeature == null)
+				{
+					SPHelper.TryDisposeWeb(web);
+					SPHelper.TryDisposeSite(site);
+				}
 			}
 			return listFeature;
 		}

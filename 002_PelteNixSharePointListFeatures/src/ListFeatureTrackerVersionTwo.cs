@@ -152,16 +152,21 @@ namespace PelteNix.SharePoint.ListFeatures
         protected internal bool IsDataValidListFeature()
         {
             bool returnValue = false;
+            SPSite site = null;
+            SPWeb web = null;
             try
             {
-                SPSite site = new SPSite(siteCollectionGuid);
-                SPWeb web = site.OpenWeb(siteGuid);
+                site = new SPSite(siteCollectionGuid);
+                web = site.OpenWeb(siteGuid);
                 SPList list = web.Lists[listGuid];
                 returnValue = ListFeature.Instantiate(listFeatureGuid, list, web) != null;
+            }
+            catch { }
+            finally
+            {
                 SPHelper.TryDisposeWeb(web);
                 SPHelper.TryDisposeSite(site);
             }
-            catch { }
             return returnValue;
         }
 
@@ -173,14 +178,21 @@ namespace PelteNix.SharePoint.ListFeatures
         {
             site = new SPSite(siteCollectionGuid);
             web = site.OpenWeb(siteGuid);
-            SPList list = web.Lists[listGuid];
-
-            ListFeature listFeature = ListFeature.Instantiate(listFeatureGuid, list, web);
-
-            if(listFeature == null)
+            ListFeature listFeature = null;
+            try
             {
-                SPHelper.TryDisposeWeb(web);
-                SPHelper.TryDisposeSite(site);
+                SPList list = web.Lists[listGuid];
+
+                listFeature = ListFeature.Instantiate(listFeatureGuid, list, web);
+            }
+            finally
+            {
+                // Also when the list is not found.
+                if(listFeature == null)
+                {
+                    SPHelper.TryDisposeWeb(web);
+                    SPHelper.TryDisposeSite(site);
+                }
             }
 
             return listFeature;

@@ -38,7 +38,14 @@ namespace PelteNix.SharePoint.ListFeatures
         /// Initializes a new instance of the <see cref="ListFeatureWorkItemJobDefinition"/> class.
         /// </summary>
         public ListFeatureWorkItemJobDefinition(string name, string title, SPWebApplication webApplication, ListFeature listFeature)
-            : base(name, webApplication, null, SPJobLockType.Job) { }
+            : base(name, webApplication, null, SPJobLockType.Job)
+        {
+            Title = title;
+            // A job made by a TimerJob element gets no list feature here; the element hands it
+            // the tracker data after creating it.
+            if (listFeature != null)
+                ListFeatureTrackerData = listFeature.TrackerData;
+        }
 
         /// <summary>
         /// Executes this instance.
@@ -50,12 +57,18 @@ namespace PelteNix.SharePoint.ListFeatures
             SPSite site;
             tempListFeature = ListFeatureTracker.Instantiate(ListFeatureTrackerData).
                 OpenListFeature(out web, out site);
-            if (tempListFeature != null && tempListFeature.IsActive)
+            try
             {
-                tempListFeature.Register(this);
-                // The base run processes the work items, which are routed through the overrides
-                // below with tempListFeature.
-                base.Execute(targetInstanceId);
+                if (tempListFeature != null && tempListFeature.IsActive)
+                {
+                    tempListFeature.Register(this);
+                    // The base run processes the work items, which are routed through the overrides
+                    // below with tempListFeature.
+                    base.Execute(targetInstanceId);
+                }
+            }
+            finally
+            {
                 SPHelper.TryDisposeWeb(web);
                 SPHelper.TryDisposeSite(site);
             }

@@ -57,6 +57,8 @@ namespace PelteNix.SharePoint.ListFeatures.EmailThisFile
 
         protected override void OnInit(EventArgs e)
         {
+            base.OnInit(e);
+
             //Get the current list feature
             ListFeature = PelteNix.SharePoint.ListFeatures.ListFeature.Current;
 
@@ -72,6 +74,8 @@ namespace PelteNix.SharePoint.ListFeatures.EmailThisFile
 
         protected override void OnLoad(EventArgs e)
         {
+            base.OnLoad(e);
+
             SPList currentList = SPContext.Current.List;
             currentListItem = SPContext.Current.ListItem;
 
@@ -173,7 +177,7 @@ namespace PelteNix.SharePoint.ListFeatures.EmailThisFile
                 litRecipient.Text = "Please enter a recipient";
                 return false;
             }
-            Regex emailAddressRegex = new Regex(@"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$");
+            Regex emailAddressRegex = new Regex(@"^([a-zA-Z0-9_\-\.\+]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$");
             if (!emailAddressRegex.IsMatch(txtRecipient.Text))
             {
                 litError.Text = "Please correct the errors in the form";

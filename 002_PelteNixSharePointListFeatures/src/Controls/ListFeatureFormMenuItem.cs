@@ -137,7 +137,7 @@ namespace PelteNix.SharePoint.ListFeatures.Controls
                 if (customAction.Rights != null)
                 {
                     ctrl.PermissionsString = customAction.Rights;
-                    ctrl.PermissionMode = PermissionMode.Any;
+                    ctrl.PermissionMode = PermissionMode.All;
                     ctrl.PermissionContext = PermissionContext.CurrentList;
                 }
             }

@@ -37,15 +37,15 @@ namespace PelteNix.SharePoint.ListFeatures.Controls
             get
             {
                 // Only placeholder {1} is used, and the web argument is ignored. The value is read
-                // client side from the hidden field at click time.
+                // client side from the hidden field at click time, and encoded for the query string.
                 string url = string.Format("ScheduleSelector.aspx?Value={1}", 
                     SPContext.Current.Web, 
-                    string.Format("'+document.getElementById('{0}').value+'", this.ID));
+                    string.Format("'+encodeURIComponent(document.getElementById('{0}').value)+'", hiddenField.ClientID));
 
                 string options = "dialogWidth:400px;dialogHeight:300px;resizable:yes";
                 // When the dialog returns a value, the script writes it into the hidden field and
-                // the link text, using IDs that match CreateChildControls.
-                string func = string.Format("function(rv){{if(rv){{document.getElementById('{0}').value = rv;document.getElementById('{0}link').innerText = rv}}}}", this.ID);
+                // the link text, found by the client IDs they render with.
+                string func = string.Format("function(rv){{if(rv){{document.getElementById('{0}').value = rv;document.getElementById('{1}').innerText = rv}}}}", hiddenField.ClientID, linkButton.ClientID);
                 return string.Format("commonShowModalDialog('{0}','{1}',{2}, null);return false", url, options, func);
             }
         }

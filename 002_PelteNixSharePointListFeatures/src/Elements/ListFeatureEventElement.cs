@@ -56,10 +56,8 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
             eventReceiver.Type = Type;
             eventReceiver.Filter = Filter;
             eventReceiver.Name = Name;
-            Random rnd = new Random();
-            // A random offset of 0 to 99 is added to the declared sequence number, so receivers
-            // declared with the same number can end up in either order.
-            eventReceiver.SequenceNumber = SequenceNumber + rnd.Next(100);
+            // The declared sequence number is kept, so receivers run in their declared order.
+            eventReceiver.SequenceNumber = SequenceNumber;
             // The receiver's Data is replaced by tracker data joined with the declared Data.
             // ListFeatureItemEventReceiver needs this to find its feature.
             UpdateTrackerReference(listFeature, eventReceiver, Data);
@@ -179,9 +177,9 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
                 // tracker data followed by the separator.
                 if (eventReceiver.Data.StartsWith(oldTrackerData))
                 {
-                    // The receiver's Data is rebuilt from this element's current declared Data,
-                    // not from the payload the receiver already stored.
-                    UpdateTrackerReference(listFeature, eventReceiver, Data);
+                    // The receiver's Data is rebuilt from the payload the receiver already stored,
+                    // so each receiver of the feature keeps its own.
+                    UpdateTrackerReference(listFeature, eventReceiver, new ListFeatureCompiledReceiverData(eventReceiver.Data).Data);
                     eventReceiver.Update();
                 }
             }
