@@ -33,7 +33,7 @@ namespace PelteNix.Tests
                     if (hive == null)
                     {
                         hive = Path.Combine(Path.GetTempPath(), "peltenix-tests-" + Guid.NewGuid().ToString("N"));
-                        foreach (string project in new[] { "002_PelteNixSharePointListFeatures", "003_PelteNixSharePointListFeaturesEm", "example" })
+                        foreach (string project in new[] { "PelteNix.SharePoint.ListFeatures", "PelteNix.SharePoint.ListFeatures.EmailThisFile", "example" })
                             foreach (string part in new[] { "TEMPLATE", "CONFIG" })
                                 Copy(Path.Combine(Path.Combine(RepositoryRoot, project), part), Path.Combine(hive, part));
                         FarmStore.Settings.HiveRoot = hive;

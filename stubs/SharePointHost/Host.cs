@@ -15,7 +15,7 @@ namespace SharePointHost
     public class Host : IDisposable
     {
         /// <summary>The projects whose TEMPLATE/ and CONFIG/ folders make the hive, the host's own stock files first.</summary>
-        private static readonly string[] projects = { "stubs/SharePointHost", "002_PelteNixSharePointListFeatures", "003_PelteNixSharePointListFeaturesEm", "example" };
+        private static readonly string[] projects = { "stubs/SharePointHost", "PelteNix.SharePoint.ListFeatures", "PelteNix.SharePoint.ListFeatures.EmailThisFile", "example" };
 
         private readonly HttpListener listener = new HttpListener();
         private AppHost application;
