@@ -33,7 +33,7 @@ namespace PelteNix.Controls
                 // No break here, so when several direct children are T the last one wins.
                 if (parent.Controls[i] is T)
                 {
-                    result = (T)parent.Controls[i];
+                    result = parent.Controls[i];
                 }
             }
             if (result == null)

@@ -55,11 +55,11 @@ namespace PelteNix.Controls
             {
                 // Assembly.Load throws for an unknown name rather than returning null, so a bad
                 // name fails the render.
-                Assembly jsAssembly = System.Reflection.Assembly.Load(this.Assembly);
-                if (jsAssembly != null)
+                Assembly loadedAssembly = System.Reflection.Assembly.Load(this.Assembly);
+                if (loadedAssembly != null)
                 {
-                    string assemblyName = Path.GetFileName(jsAssembly.Location);
-                    string version = Helper.GetAssemblyFileVersion(jsAssembly);
+                    string assemblyName = Path.GetFileName(loadedAssembly.Location);
+                    string version = Helper.GetAssemblyFileVersion(loadedAssembly);
                     writer.Write("File version of {0}: {1}", assemblyName, version);
                 }
             }

@@ -151,7 +151,7 @@ namespace PelteNix.Helpers
                 return defaultValue;
             }
             int result;
-            if (int.TryParse(value.ToString(), out result))
+            if (int.TryParse(value, out result))
             {
                 return result;
             }
@@ -171,15 +171,15 @@ namespace PelteNix.Helpers
                 return defaultValue;
             }
             bool result;
-            if (bool.TryParse(value.ToString(), out result))
+            if (bool.TryParse(value, out result))
             {
                 return result;
             }
-            if (value.ToString().Equals("on", StringComparison.InvariantCultureIgnoreCase))
+            if (value.Equals("on", StringComparison.InvariantCultureIgnoreCase))
             {
                 return true;
             }
-            if (value.ToString().Equals("off", StringComparison.InvariantCultureIgnoreCase))
+            if (value.Equals("off", StringComparison.InvariantCultureIgnoreCase))
             {
                 return false;
             }
@@ -201,7 +201,7 @@ namespace PelteNix.Helpers
             DateTime result;
             // Parsing uses the current culture, so the same text can give different dates on
             // different servers.
-            if (DateTime.TryParse(value.ToString(), out result))
+            if (DateTime.TryParse(value, out result))
             {
                 return result;
             }

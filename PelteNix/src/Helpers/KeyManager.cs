@@ -44,11 +44,11 @@ namespace PelteNix.Helpers
                     object part = list[i];
                     if (part != null)
                     {
-                        string part2 = part.ToString();
-                        if (part2 != String.Empty)
+                        string partText = part.ToString();
+                        if (partText != String.Empty)
                         {
                             value.Append(separator);
-                            value.Append(part2);
+                            value.Append(partText);
                         }
                     }
                 }
@@ -100,8 +100,7 @@ namespace PelteNix.Helpers
         /// </summary>
         public string ExtractInternalName(string key)
         {
-            string e = ExtractKeyPartsAfter(Separator, key, Prefix);
-            return ExtractFirstKeyPart(e);
+            return ExtractFirstKeyPart(ExtractKeyPartsAfter(Separator, key, Prefix));
         }
 
         public bool IsValidKey(string key)

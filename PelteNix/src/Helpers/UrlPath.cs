@@ -226,13 +226,13 @@ namespace PelteNix.Helpers
 
         public static string ExtractUrlBeforeQueryString(string url)
         {
-            string query = url;
-            int index = query.IndexOf('?');
+            string basePath = url;
+            int index = basePath.IndexOf('?');
             if (index > 0)
             {
-                query = url.Remove(index);
+                basePath = url.Remove(index);
             }
-            return query;
+            return basePath;
         }
 
         private string ComposePath(string protocol, string server, string directory, string name, string extension, string queryString)

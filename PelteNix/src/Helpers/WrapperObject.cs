@@ -203,11 +203,11 @@ namespace PelteNix.Helpers
             }
         }
 
-        public static T InstantiateObject<T>(string objectAdress)
+        public static T InstantiateObject<T>(string typeName)
         {
             // Type.GetType returns null for an unresolvable name, which makes CreateInstance
             // throw.
-            return (T)Activator.CreateInstance(Type.GetType(objectAdress));
+            return (T)Activator.CreateInstance(Type.GetType(typeName));
         }
 
         public static string GetPropertyAsString(object target, string property)

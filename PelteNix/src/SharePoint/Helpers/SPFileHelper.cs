@@ -61,7 +61,7 @@ namespace PelteNix.SharePoint.Helpers
         /// </summary>
         public static string ReadFile(string absoluteUrl)
         {
-            string stream = string.Empty;
+            string content = string.Empty;
             SPSite site = null;
             SPWeb web = null;
             try
@@ -74,7 +74,7 @@ namespace PelteNix.SharePoint.Helpers
                 // bytes as UTF-8.
                 using (StreamReader sr = new StreamReader(file.OpenBinaryStream()))
                 {
-                    stream = sr.ReadToEnd();
+                    content = sr.ReadToEnd();
                 }
             }
             catch
@@ -85,7 +85,7 @@ namespace PelteNix.SharePoint.Helpers
                 SPHelper.TryDisposeWeb(web);
                 SPHelper.TryDisposeSite(site);
             }
-            return stream;
+            return content;
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace PelteNix.SharePoint.Helpers
         /// </summary>
         public static byte[] ReadFileAsBinary(string absoluteUrl)
         {
-            byte[] stream = null;
+            byte[] bytes = null;
             SPSite site = null;
             SPWeb web = null;
             try
@@ -102,7 +102,7 @@ namespace PelteNix.SharePoint.Helpers
                 web = site.OpenWeb();
                 SPFile file = web.GetFile(absoluteUrl);
 
-                stream = file.OpenBinary();
+                bytes = file.OpenBinary();
             }
             catch
             {
@@ -112,7 +112,7 @@ namespace PelteNix.SharePoint.Helpers
                 SPHelper.TryDisposeWeb(web);
                 SPHelper.TryDisposeSite(site);
             }
-            return stream;
+            return bytes;
         }
     }
 }

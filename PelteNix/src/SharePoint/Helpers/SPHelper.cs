@@ -19,8 +19,7 @@ namespace PelteNix.SharePoint.Helpers
         {
             SPWeb web = list.ParentWeb;
             SPSite site = web.Site;
-            String fullUrlName = SPUtility.GetFullUrl(site, list.DefaultViewUrl);
-            return fullUrlName;
+            return SPUtility.GetFullUrl(site, list.DefaultViewUrl);
         }
 
         public static string GetAbsoluteUrlOfServer(SPWeb web)
@@ -57,7 +56,7 @@ namespace PelteNix.SharePoint.Helpers
             }
             if(!encodeUrlPath)
                 return serverRelativeURL;
-            return serverRelativeURL = SPHttpUtility.UrlPathEncode(serverRelativeURL,false,true);
+            return SPHttpUtility.UrlPathEncode(serverRelativeURL,false,true);
         }
 
         public static string GetServerRelativeUrlOfDisplayForm(SPListItem listItem)
@@ -658,11 +657,11 @@ namespace PelteNix.SharePoint.Helpers
                 // The new site group is owned by the site collection owner. With addToSite, it is
                 // also listed in the web's associated groups, which needs web.Update.
                 web.SiteGroups.Add(input, web.Site.Owner, null, String.Empty);
-                SPGroup g = web.SiteGroups[input];
-                princ = g;
+                SPGroup group = web.SiteGroups[input];
+                princ = group;
                 if (addToSite)
                 {
-                    web.AssociatedGroups.Add(g);
+                    web.AssociatedGroups.Add(group);
                     web.Update();
                 }
             }
@@ -672,7 +671,6 @@ namespace PelteNix.SharePoint.Helpers
 
         public static SPUser GetUser(string strUser, SPWeb web)
         {
-            SPUser user = null;
             if (web != null && !string.IsNullOrEmpty(strUser))
             {
                 strUser = strUser.Trim();
@@ -689,7 +687,7 @@ namespace PelteNix.SharePoint.Helpers
                 try { return web.AllUsers[strUser]; }
                 catch { }
             }
-            return user;
+            return null;
         }
 
         public static List<SPPrincipalInfo> GetPrincipals(SPWeb web, SPFieldLookupValueCollection collection)
@@ -836,7 +834,7 @@ namespace PelteNix.SharePoint.Helpers
         {
             // Zero means no permissions, which is what an empty or null string gives. Empty pieces
             // from doubled commas are skipped. An unknown name throws from Enum.Parse.
-            SPBasePermissions perms = 0;
+            SPBasePermissions perms = SPBasePermissions.EmptyMask;
 
             if (!String.IsNullOrEmpty(strPerms))
             {

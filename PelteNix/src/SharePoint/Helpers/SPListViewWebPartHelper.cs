@@ -11,10 +11,10 @@ namespace PelteNix.SharePoint.Helpers
     {
         /// <summary>
         /// Returns null when zoneId is null or empty, or when no list view web part in that zone
-        /// shows the list with id g.
+        /// shows the list with id listId.
         /// </summary>
         public static ListViewWebPart GetListViewWebPart(SPLimitedWebPartManager manager,
-            Guid g,
+            Guid listId,
             string zoneId)
         {
             ListViewWebPart lvwp = null;
@@ -32,9 +32,9 @@ namespace PelteNix.SharePoint.Helpers
                         if (lvwp != null)
                         {
                             // ListName holds the list id as a Guid string, which is compared
-                            // against g.
-                            Guid listId = new Guid(lvwp.ListName);
-                            if (listId != g)
+                            // against listId.
+                            Guid partListId = new Guid(lvwp.ListName);
+                            if (partListId != listId)
                             {
                                 lvwp = null;
                             }
@@ -59,19 +59,19 @@ namespace PelteNix.SharePoint.Helpers
             string viewGuid = lvwp.ViewGuid;
             uint options = (uint)type;
 
-            PropertyInfo pi = typeof(SPLimitedWebPartManager).GetProperty("WebPartManager", BindingFlags.NonPublic | BindingFlags.Instance);
-            SPWebPartManager webPartManager = (SPWebPartManager)pi.GetValue(limitedWebPartManager, null);
-            PropertyInfo pi2 = typeof(SPWebPartManager).GetProperty("SPWebParts", BindingFlags.NonPublic | BindingFlags.Instance);
-            SPWebPartCollection webParts = (SPWebPartCollection)pi2.GetValue(webPartManager, null);
+            PropertyInfo webPartManagerProperty = typeof(SPLimitedWebPartManager).GetProperty("WebPartManager", BindingFlags.NonPublic | BindingFlags.Instance);
+            SPWebPartManager webPartManager = (SPWebPartManager)webPartManagerProperty.GetValue(limitedWebPartManager, null);
+            PropertyInfo webPartsProperty = typeof(SPWebPartManager).GetProperty("SPWebParts", BindingFlags.NonPublic | BindingFlags.Instance);
+            SPWebPartCollection webParts = (SPWebPartCollection)webPartsProperty.GetValue(webPartManager, null);
             
 
-            MethodInfo mi = typeof(SPWebPartCollection).GetMethod("ApplyViewToListWebPart", BindingFlags.NonPublic | BindingFlags.Instance,
+            MethodInfo applyViewMethod = typeof(SPWebPartCollection).GetMethod("ApplyViewToListWebPart", BindingFlags.NonPublic | BindingFlags.Instance,
                 null, new Type[] { typeof(String), typeof(String), typeof(String), typeof(UInt32), typeof(UInt32).MakeByRefType() }, null);
             // The last slot stands for the by-ref UInt32 out value; after the call it is left in
             // parameters[4] and never read.
             object[] parameters = { storageKey, listName, viewGuid, options, null };
 
-            mi.Invoke(webParts, parameters);
+            applyViewMethod.Invoke(webParts, parameters);
         }
     }
 }

@@ -149,8 +149,7 @@ namespace PelteNix.SharePoint.Helpers
             // Non-lookup fields give null.
             if (field is SPFieldLookup)
             {
-                SPList lookupList = GetLookupList(field as SPFieldLookup, fields.Web);
-                return lookupList;
+                return GetLookupList(field as SPFieldLookup, fields.Web);
             }
 
             return null;

@@ -65,12 +65,11 @@ namespace PelteNix.SharePoint.Helpers
             // prefixes are applied.
             if (url.StartsWith("http"))
             {
-                string t = site.Url;
-                string s = new Uri(t).GetLeftPart(UriPartial.Authority);
+                string serverUrl = new Uri(site.Url).GetLeftPart(UriPartial.Authority);
 
-                if (url.StartsWith(s))
+                if (url.StartsWith(serverUrl))
                 {
-                    url = url.Substring(s.Length);
+                    url = url.Substring(serverUrl.Length);
                 }
             }
             if (!url.StartsWith("http"))
@@ -147,14 +146,14 @@ namespace PelteNix.SharePoint.Helpers
                 if (text.IndexOf(SPUrlPrefixConstants.SiteCollection, StringComparison.InvariantCultureIgnoreCase) > -1)
                 {
                     SPSite site = web.Site;
-                    string site2 = absoluteUrl + site.ServerRelativeUrl;
-                    ReplacePrefix(ref text, SPUrlPrefixConstants.SiteCollection, site2);
+                    string siteUrl = absoluteUrl + site.ServerRelativeUrl;
+                    ReplacePrefix(ref text, SPUrlPrefixConstants.SiteCollection, siteUrl);
                 }
 
                 if (text.IndexOf(SPUrlPrefixConstants.Site, StringComparison.InvariantCultureIgnoreCase) > -1)
                 {
-                    string web2 = absoluteUrl + web.ServerRelativeUrl;
-                    ReplacePrefix(ref text, SPUrlPrefixConstants.Site, web2);
+                    string webUrl = absoluteUrl + web.ServerRelativeUrl;
+                    ReplacePrefix(ref text, SPUrlPrefixConstants.Site, webUrl);
                 }
         }
         public static void ParseUrlPrefixesInText(SPWeb web, SPList list, ref string text, SPUrlType type)
@@ -163,21 +162,21 @@ namespace PelteNix.SharePoint.Helpers
                 if (text.IndexOf(SPUrlPrefixConstants.SiteCollection, StringComparison.InvariantCultureIgnoreCase) > -1)
                 {
                     SPSite site = web.Site;
-                    string site2 = absoluteUrl + site.ServerRelativeUrl;
-                    ReplacePrefix(ref text, SPUrlPrefixConstants.SiteCollection, site2);
+                    string siteUrl = absoluteUrl + site.ServerRelativeUrl;
+                    ReplacePrefix(ref text, SPUrlPrefixConstants.SiteCollection, siteUrl);
                 }
 
                 if (text.IndexOf(SPUrlPrefixConstants.Site, StringComparison.InvariantCultureIgnoreCase) > -1)
                 {
-                    string web2 = absoluteUrl + web.ServerRelativeUrl;
-                    ReplacePrefix(ref text, SPUrlPrefixConstants.Site, web2);
+                    string webUrl = absoluteUrl + web.ServerRelativeUrl;
+                    ReplacePrefix(ref text, SPUrlPrefixConstants.Site, webUrl);
                 }
 
                 // ~list is replaced last so it does not clash with the other two prefixes.
                 if (text.IndexOf(SPUrlPrefixConstants.List, StringComparison.InvariantCultureIgnoreCase) > -1)
                 {
-                    string list2 = absoluteUrl + list.RootFolder.ServerRelativeUrl;
-                    ReplacePrefix(ref text, SPUrlPrefixConstants.List, list2);
+                    string listUrl = absoluteUrl + list.RootFolder.ServerRelativeUrl;
+                    ReplacePrefix(ref text, SPUrlPrefixConstants.List, listUrl);
                 }
         }
 

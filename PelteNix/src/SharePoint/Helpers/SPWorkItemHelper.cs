@@ -58,15 +58,13 @@ namespace PelteNix.SharePoint.Helpers
         /// </summary>
         public static SPListItem GetListItem(SPWorkItem workitem)
         {
-            SPListItem result;
             SPSite site = new SPSite(
            workitem.SiteId);
             SPWeb web = site.OpenWeb(workitem.WebId);
             // The item is found through its file, so this works only for items that have
             // one, such as document library items.
             SPFile file = web.GetFile(workitem.ItemGuid);
-            result = web.GetListItem(file.ServerRelativeUrl);
-            return result;
+            return web.GetListItem(file.ServerRelativeUrl);
         }
 
         public static SPWorkItemCollection GetSubCollectionFor(SPWorkItemCollection workItems, SPListItem listItem)
