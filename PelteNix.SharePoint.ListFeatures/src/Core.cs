@@ -40,8 +40,7 @@ namespace PelteNix.SharePoint.ListFeatures
         public static SPList ParseUrlForList(string url, ListFeature listFeature)
         {
             SPWeb web = listFeature.ParentList.ParentWeb;
-            SPList list = ParseUrlForList(url, web);
-            return list;
+            return ParseUrlForList(url, web);
         }
 
         public static ISecurableObject ParseUrlForSecurableObject(string url, SPWeb web)
@@ -53,8 +52,7 @@ namespace PelteNix.SharePoint.ListFeatures
         public static ISecurableObject ParseUrlForSecurableObject(string url, ListFeature listFeature)
         {
             SPWeb web = listFeature.ParentList.ParentWeb;
-            ISecurableObject secobj = ParseUrlForSecurableObject(url, web);
-            return secobj;
+            return ParseUrlForSecurableObject(url, web);
         }
 
         /// <summary>

@@ -266,10 +266,10 @@ namespace PelteNix.SharePoint.ListFeatures
 		{
 			// Check for all Elements that are IListFeatureTrackerReferencee, ask them to update their Tracker reference.
 			List<ListFeatureElement> elements = Elements.Get();
-			foreach (ListFeatureElement feature in elements)
-				if (feature is IListFeatureTrackerReferencee)
+			foreach (ListFeatureElement element in elements)
+				if (element is IListFeatureTrackerReferencee)
 				{
-					IListFeatureTrackerReferencee trackerRef = feature as IListFeatureTrackerReferencee;
+					IListFeatureTrackerReferencee trackerRef = element as IListFeatureTrackerReferencee;
 					trackerRef.UpdateTrackerReference(this, oldData);
 				}
 			
@@ -665,10 +665,8 @@ namespace PelteNix.SharePoint.ListFeatures
 		/// <returns></returns>
 		public string GetPropertyValue(string key)
 		{
-			string retVal = null;
 			SPWeb web = ParentList.ParentWeb;
-			retVal = GetPropertyValue(KeyManager.GenerateKey(key), web);
-			return retVal;
+			return GetPropertyValue(KeyManager.GenerateKey(key), web);
 		}
 		/// <summary>
 		/// Overloads DeletePropertyValue(string, SPWeb) way. key WILL always start with, and end with a dot because of the SPList ID and GUID ID. This dot is added by this function.
@@ -697,10 +695,8 @@ namespace PelteNix.SharePoint.ListFeatures
 		/// <returns></returns>
 		protected internal string GetPropertyValue(PelteNix.Helpers.KeyManager keyManager, string key)
 		{
-			string retVal = null;
 			SPWeb web = ParentList.ParentWeb;
-			retVal = GetPropertyValue(keyManager.GenerateKey(key), web);
-			return retVal;
+			return GetPropertyValue(keyManager.GenerateKey(key), web);
 		}
 		/// <summary>
 		/// Overloads DeletePropertyValue(string, SPWeb) way. key WILL always start with, and end with a dot because of the SPList ID and GUID ID. This dot is added by this function.

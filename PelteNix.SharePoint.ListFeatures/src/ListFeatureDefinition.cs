@@ -31,10 +31,10 @@ namespace PelteNix.SharePoint.ListFeatures
         /// <summary>
         /// Object can't be initialized directly, but before returned it first looks if the Feature Definition is activated. And that it's a list feature definition.
         /// </summary>
-        /// <param name="g"></param>
-        protected ListFeatureDefinition(Guid g)
+        /// <param name="featureDefinitionId"></param>
+        protected ListFeatureDefinition(Guid featureDefinitionId)
         {
-            this.featureDefinitionId = g;
+            this.featureDefinitionId = featureDefinitionId;
             this.KeyManager = new LFDKeyManager();
         }
 
@@ -291,7 +291,7 @@ namespace PelteNix.SharePoint.ListFeatures
             {
                 string returnValue = featureDefinition.GetImageUrl(ci);
                 if (!string.IsNullOrEmpty(returnValue))
-                    return returnValue; ;
+                    return returnValue;
             }
             return "GenericFeature.gif";
         }
@@ -533,17 +533,17 @@ namespace PelteNix.SharePoint.ListFeatures
         /// </summary>
         protected internal static List<string> GetPropertyValues(string startKey, SPFeatureDefinition featureDefinition)
         {
-            List<string> call = new List<string>();
+            List<string> values = new List<string>();
             if (featureDefinition != null)
             {
                 for (int i = 0; i < featureDefinition.Properties.Count; i++)
                 {
                     SPFeatureProperty property = featureDefinition.Properties[i] as SPFeatureProperty;
                     if (property.Name.StartsWith(startKey))
-                        call.Add(property.Value);
+                        values.Add(property.Value);
                 }
             }
-            return call;
+            return values;
         }
 
         public string FeatureRelativeToAbsolutePath(string pathRelative)

@@ -89,9 +89,7 @@ namespace PelteNix.SharePoint.ListFeatures {
     }
 
     public string GetFromCollection(object obj, NameValueCollection collection, RetrievalMethod retrievalMethod) {
-      string key = ConvertKey(obj, retrievalMethod);
-
-      return collection[key];
+      return collection[ConvertKey(obj, retrievalMethod)];
     }
 
     public string ConvertKey(object obj, RetrievalMethod retrievalMethod) {

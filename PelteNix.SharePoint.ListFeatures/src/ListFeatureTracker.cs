@@ -100,13 +100,12 @@ namespace PelteNix.SharePoint.ListFeatures
 		{
 			get
 			{
-				string data = HttpUtility.UrlEncode(string.Format(
+				return HttpUtility.UrlEncode(string.Format(
 					"{{{0}{2}{1}}}",
 					listUrl,
 					listFeatureGuid,
 					SEPARATORSTRING
 				));
-				return data;
 			}
 		}
 
@@ -218,11 +217,10 @@ namespace PelteNix.SharePoint.ListFeatures
 			site = new SPSite(listUrl);
 			web = site.OpenWeb();
 
-			string webUrl = listUrl;
 			ListFeature listFeature = null;
 			try
 			{
-				SPList list = web.GetList(webUrl);
+				SPList list = web.GetList(listUrl);
 			
 				listFeature = ListFeature.Instantiate(listFeatureGuid, list, web);
 			}

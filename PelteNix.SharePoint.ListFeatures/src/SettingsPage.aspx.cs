@@ -196,10 +196,10 @@ namespace PelteNix.SharePoint.ListFeatures
         literal.Text = "<br />";
         placeholder.Controls.Add(literal);
 
-        var ss = new ScheduleSelector();
-        ss.ID = timerJob.ConvertKey(ListFeatureTimerJobElement.Keys.ScheduleString, RetrievalMethod.Identity);
-        ss.ScheduleString = timerJob.ScheduleString;
-        placeholder.Controls.Add(ss);
+        var scheduleSelector = new ScheduleSelector();
+        scheduleSelector.ID = timerJob.ConvertKey(ListFeatureTimerJobElement.Keys.ScheduleString, RetrievalMethod.Identity);
+        scheduleSelector.ScheduleString = timerJob.ScheduleString;
+        placeholder.Controls.Add(scheduleSelector);
 
         section.RenderControl(writer);
       }

@@ -101,8 +101,8 @@ namespace PelteNix.SharePoint.ListFeatures.Controls
 			SPWeb web = Microsoft.SharePoint.SPContext.Current.Web;
 
 
-			string authorization1;
-			string authorization2;
+			string permMaskHigh;
+			string permMaskLow;
 			List<string> jsArray = new List<string>();
 
 
@@ -120,15 +120,15 @@ namespace PelteNix.SharePoint.ListFeatures.Controls
 			{
 				// A site administrator requirement is sent as the full long.MaxValue permission
 				// mask split into two 32-bit hex halves.
-				PelteNix.Helpers.Helper.ConvertULongToInt32HexPair((ulong)long.MaxValue, out authorization1, out authorization2);
+				PelteNix.Helpers.Helper.ConvertULongToInt32HexPair(long.MaxValue, out permMaskHigh, out permMaskLow);
 			}
 			else
 			{
-				PelteNix.Helpers.Helper.ConvertULongToInt32HexPair((ulong)SPHelper.ParsePermissions(customAction.Rights), out authorization1, out authorization2);
+				PelteNix.Helpers.Helper.ConvertULongToInt32HexPair((ulong)SPHelper.ParsePermissions(customAction.Rights), out permMaskHigh, out permMaskLow);
 			}
 
-			jsArray.Add(authorization1);
-			jsArray.Add(authorization2);
+			jsArray.Add(permMaskHigh);
+			jsArray.Add(permMaskLow);
 
 
 			if (!string.IsNullOrEmpty(customAction.RegistrationType) && !string.IsNullOrEmpty(customAction.RegistrationId))

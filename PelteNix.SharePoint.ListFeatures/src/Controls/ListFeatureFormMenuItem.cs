@@ -58,9 +58,9 @@ namespace PelteNix.SharePoint.ListFeatures.Controls
         protected override void BeforeAddControls()
         {
             // Throws when the control does not sit inside a ToolBar.
-            Control toolbarFinder = ControlHelper.GetClosestParent<ToolBar>(this);
+            Control toolbar = ControlHelper.GetClosestParent<ToolBar>(this);
             
-            currentToolBarId = toolbarFinder.ClientID;
+            currentToolBarId = toolbar.ClientID;
             stringBuilder = new StringBuilder();
             
             ClientScriptManager cs = Page.ClientScript;

@@ -178,10 +178,10 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
             {
                 // The URL comes from the Url attribute of the UrlAction child node. A missing node
                 // or attribute gives null, and ReplaceUrlTokens then passes that null through.
-                var controlTemplateNode = XmlDefinition["UrlAction"];
-                if (controlTemplateNode != null)
+                var urlActionNode = XmlDefinition["UrlAction"];
+                if (urlActionNode != null)
                 {
-                    var attribute = controlTemplateNode.Attributes["Url"];
+                    var attribute = urlActionNode.Attributes["Url"];
                     if (attribute != null)
                         return attribute.Value;
                 }
@@ -202,8 +202,7 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
                 // SPContext.Current.ListItem is read here, so this property is only meaningful
                 // inside a web request. Outside one, SPContext.Current is null and this line
                 // throws.
-                string url = Core.ReplaceUrlTokens(Url, web, Feature.ParentList, SPContext.Current.ListItem, Feature); ;
-                return url;
+                return Core.ReplaceUrlTokens(Url, web, Feature.ParentList, SPContext.Current.ListItem, Feature);
             }
         }
 

@@ -77,7 +77,7 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
         /// <param name="listFeature">The list feature.</param>
         public override void Deactivate(ListFeature listFeature)
         {
-            bool bExists = false;
+            bool matches = false;
             SPEventReceiverDefinitionCollection eventReceivers = listFeature.ParentList.EventReceivers;
             for (int i = eventReceivers.Count - 1; i >= 0; i--)
             {
@@ -85,10 +85,10 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
                 // A receiver matches on assembly, class and type, or on name and type. The same
                 // filter hits every feature of this definition on the list, not only the one being
                 // deactivated.
-                bExists = eventReceiver.Assembly == Assembly && eventReceiver.Class == Class &&
+                matches = eventReceiver.Assembly == Assembly && eventReceiver.Class == Class &&
                     eventReceiver.Type == Type;
-                bExists |= eventReceiver.Name == Name && eventReceiver.Type == Type;
-                if (bExists)
+                matches |= eventReceiver.Name == Name && eventReceiver.Type == Type;
+                if (matches)
                 {
                     // The loop walks backwards, so a delete only shifts entries already checked
                     // and none is skipped.
@@ -188,9 +188,7 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
 
         private static void UpdateTrackerReference(ListFeature listFeature, SPEventReceiverDefinition eventReceiver, string originalData)
         {
-            ListFeatureCompiledReceiverData listFeatureCompiledReceiverData = new ListFeatureCompiledReceiverData(listFeature.TrackerData, originalData);
-
-            eventReceiver.Data = listFeatureCompiledReceiverData.Compiled;
+            eventReceiver.Data = new ListFeatureCompiledReceiverData(listFeature.TrackerData, originalData).Compiled;
         }
     }
 }

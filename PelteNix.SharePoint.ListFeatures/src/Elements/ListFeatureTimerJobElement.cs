@@ -296,20 +296,14 @@ namespace PelteNix.SharePoint.ListFeatures.Elements
 						// at once, not only at the next activation.
 						if (Feature != null)
 						{
-							Microsoft.SharePoint.SPSecurity.CodeToRunElevated codeToRun = null;
-
 							SPJobDefinition job = GetJobDefinition(Feature);
 							if (job != null)
 							{
-								if (codeToRun == null)
+								Microsoft.SharePoint.SPSecurity.RunWithElevatedPrivileges(delegate()
 								{
-									codeToRun = delegate()
-									{
-										job.Schedule = schedule;
-										job.Update();
-									};
-								}
-								Microsoft.SharePoint.SPSecurity.RunWithElevatedPrivileges(codeToRun);
+									job.Schedule = schedule;
+									job.Update();
+								});
 							}
 						}
 					}
