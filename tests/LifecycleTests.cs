@@ -12,7 +12,7 @@ using Xunit;
 namespace PelteNix.Tests
 {
     /// <summary>
-    /// The list-feature lifecycle (issue 3) through the example feature "Stamp" activated on a site.
+    /// The list-feature lifecycle through the example feature "Stamp" activated on a site.
     /// </summary>
     [Collection("Farm")]
     public class LifecycleTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace PelteNix.Tests
 {
     /// <summary>
-    /// Issue 7 through the running host: a timer job's schedule and server on the settings page, the schedule picker,
+    /// Through the running host: a timer job's schedule and server on the settings page, the schedule picker,
     /// and mail dropped for a list reaching the example feature "Stamp".
     /// </summary>
     [Collection("Host")]
